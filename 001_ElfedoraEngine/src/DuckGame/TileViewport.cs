@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+
+namespace DuckGame {
+    /// <summary>
+    /// Viewport over the selected tile sheet: a click picks one tile, a drag of more than 3 units
+    /// selects every grid cell the drag rectangle touches.
+    /// </summary>
+    public class TileViewport : LevelEditorViewport {
+        public int selectedTile;
+
+        private Vec2 _oldMousePos;
+
+        private bool _pickingTile;
+
+        private bool _dragSelecting;
+
+        public Vec2 _selectionDrag;
+
+        public int selectedTileX {
+            get {
+                return GetTileX(selectedTile);
+            }
+        }
+
+        public int selectedTileY {
+            get {
+                return GetTileY(selectedTile);
+            }
+        }
+
+        /// <summary>
+        /// Tile indices run row-major across the sheet. With a 64-wide sheet and 16-wide cells
+        /// there are 4 columns, so tile 9 is column 1.
+        /// </summary>
+        public int GetTileX(int pTile) {
+            int num = tileset.width / _editor.tileGridSize.x;
+            // A sheet narrower than one cell has no columns; returning 0 avoids a divide by zero.
+            if ( num == 0 )
+                return 0;
+            return pTile % num;
+        }
+
+        public int GetTileY(int pTile) {
+            int num = tileset.width / _editor.tileGridSize.x;
+            if (num == 0)
+                return 0;
+            return pTile / num;
+        }
+
+        public List<int> _selectedTiles = new List<int>();
+
+        private Vec2 _tileSelectTL = new Vec2(99999f, 99999f);
+
+        private Vec2 _tileSelectBR;
+
+        private Sprite _defaultTileset = (Sprite)"engine/notexture";
+
+        public TileViewport( EditorBase pEditor, string pName, Point pPosition, Point pSize ) : base( pEditor, pName, pPosition, pSize ) {
+            color = new Color(199, 199, 199);
+            depth = Layer.UI.depth + 10f;
+            _renderTargetToScreen = false;
+        }
+
+        /// <summary>
+        /// Normalised rectangle from the drag start to the current mouse, so width and height are
+        /// never negative whichever way the user drags.
+        /// </summary>
+        public Rectangle selectionRectangle {
+            get {
+                Vec2 tL = _selectionDrag;
+                Vec2 bR = mousePosition;
+                if (tL.x > bR.x) {
+                    float x = tL.x;
+                    tL.x = bR.x;
+                    bR.x = x;
+                }
+                if (tL.y > bR.y) {
+                    float y = tL.y;
+                    tL.y = bR.y;
+                    bR.y = y;
+                }
+                return new Rectangle(tL.x, tL.y, bR.x - tL.x, bR.y - tL.y);
+            }
+        }
+
+        public override void Update() {
+            if (inFocus) {
+                // Cell corner under the mouse, pulled back one unit; the click math below adds
+                // that unit back before dividing.
+                Vec2 vec2 = Math.Snap(mousePosition, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y) + new Vec2(-1f, -1f);
+                if (_dragSelecting) {
+                    _selectedTiles.Clear();
+                    // Bounds start inverted so the first touched cell replaces both corners.
+                    _tileSelectTL = new Vec2(99999f, 99999f);
+                    _tileSelectBR = new Vec2(-99999f, -99999f);
+                    for (int tY = 0; tY < tileset.height / _editor.tileGridSize.y; ++tY) {
+                        for (int tX = 0; tX < tileset.width / _editor.tileGridSize.x; ++tX) {
+                            Vec2 vec = new Vec2((float)(_editor.tileGridSize.x * tX), (float)(_editor.tileGridSize.y * tY));
+                            if (Collision.Rect(selectionRectangle, new Rectangle(vec.x, vec.y, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y))) {
+                                // Same row-major index as GetTileX/GetTileY.
+                                _selectedTiles.Add(tY * tileset.width / _editor.tileGridSize.x + tX);
+                                if (vec.x < _tileSelectTL.x || vec.y < _tileSelectTL.y)
+                                    _tileSelectTL = vec;
+                                if (vec.x > _tileSelectBR.x || vec.y > _tileSelectBR.y)
+                                    _tileSelectBR = vec;
+                            }
+                        }
+                    }
+                    // Selection is rebuilt every frame while dragging and stays frozen once the
+                    // button is released.
+                    if (Mouse.left == InputState.Released)
+                        _dragSelecting = false;
+                }
+                else {
+                    if (mousePosition.x > 0f && mousePosition.x < tileset.width && (mousePosition.y > 0f && mousePosition.y < tileset.height)) {
+                        if (Mouse.left == InputState.Pressed) {
+                            _selectedTiles.Clear();
+                            int num1 = (int)(((double)vec2.x + 1.0) / _editor.tileGridSize.x);
+                            int num2 = (int)(((double)vec2.y + 1.0) / _editor.tileGridSize.y);
+                            // With a 64-wide sheet and 16-wide cells, a click in column 2, row 1
+                            // gives 2 + 1 * 4 = 6.
+                            selectedTile = (int)((double)num1 + (double)num2 * (tileset.w / _editor.tileGridSize.x));
+                            _selectionDrag = mousePosition;
+                        }
+                        // A drag must start with a click inside this viewport and exceed 3 units,
+                        // so a slightly shaky click still picks a single tile.
+                        if (_frameClicked && Mouse.left == InputState.Dragging && (selectionRectangle.width > 3f || selectionRectangle.height > 3f))
+                            _dragSelecting = true;
+                    }
+                    if (Mouse.right == InputState.Pressed)
+                        _selectedTiles.Clear();
+                }
+                if (_editor.selectedTool == LevelEditor.PencilTool) {
+                    // Holding Alt with the pencil moves the cursor onto the selected tile in the
+                    // sheet; the old position is kept to restore on release.
+                    if (!_pickingTile && (Keyboard.Pressed(Keys.LeftAlt) || Keyboard.Pressed(Keys.RightAlt))) {
+                        _oldMousePos = Mouse.position;
+                        float num1 = (float)((double)selectedTile % (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.x);
+                        float num2 = (float)(selectedTile / (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.y);
+                        Vec2 vec2_ = new Vec2(num1, num2);
+                        // The 4f factor matches the screen scale used by mousePosition in
+                        // ZoomingViewport; the half-cell offset centres the cursor in the tile.
+                        Mouse.positionScreen = camera.transformWorldVector(vec2_) + new Vec2((float)_viewPosition.x, (float)_viewPosition.y) * 4f + new Vec2((float)(_editor.tileGridSize.x / 2), (float)(_editor.tileGridSize.y / 2));
+                        _pickingTile = true;
+                    }
+                    if (_pickingTile && !Keyboard.Down(Keys.LeftAlt) && !Keyboard.Down(Keys.RightAlt)) {
+                        Mouse.position = _oldMousePos;
+                        _pickingTile = false;
+                    }
+                }
+            }
+            base.Update();
+        }
+
+        /// <summary>
+        /// Falls back to the placeholder sprite unless the editor holds more than one tileset and a
+        /// non-negative selection.
+        /// </summary>
+        public Sprite tileset {
+            get {
+                if (_editor._tilesetSprites.Count <= 1 || _editor._selectedTileset < 0)
+                    return _defaultTileset;
+                return _editor._tilesetSprites[_editor._selectedTileset];
+            }
+        }
+
+        public override void BeginRendering() {
+            base.BeginRendering();
+            Vec2 position = camera.position;
+            // Snapping the grid origin to a two-cell period keeps the repeating grid texture
+            // aligned with world cells while the camera moves.
+            position.x %= (float)(_editor.tileGridSize.x * 2);
+            position.y %= (float)(_editor.tileGridSize.y * 2);
+            Vec2 vec2_1 = camera.position - position;
+            Vec2 vec2_2 = new Vec2((float)(-(_editor.tileGridSize.x * 2)), (float)(-(_editor.tileGridSize.y * 2))) + vec2_1;
+            // The grid covers 128 cells each way, starting two cells before the snapped origin.
+            Vec2 vec2_3 = new Vec2((float)(128 * _editor.tileGridSize.x), (float)(128 * _editor.tileGridSize.y));
+            Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", vec2_2, vec2_3, Color.White, 0f, Vec2.Zero, (float)((int)((double)vec2_3.x / (double)_editor.tileGridSize.x) / 2), (float)((int)((double)vec2_3.y / (double)_editor.tileGridSize.y) / 2));
+            Draw.Sprite(tileset, Vec2.Zero);
+            if (_dragSelecting) {
+                Draw.Rect(selectionRectangle.tl, selectionRectangle.br, Color.LightBlue * 0.4f, 5, true, 1f);
+                Draw.Rect(selectionRectangle.tl, selectionRectangle.br, Color.White, 5, false, 1f);
+            }
+            else if (inFocus && mousePosition.x > 0f && (mousePosition.x < tileset.width && mousePosition.y > 0f) && mousePosition.y < tileset.height) {
+                Vec2 vec2_4 = Math.Snap(mousePosition, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y);
+                Draw.Rect(vec2_4, vec2_4 + new Vec2((float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y), Color.White, 0, false, 1f);
+            }
+            // A multi-tile selection outlines its bounding cells; otherwise only the editor's
+            // single selected tile is outlined.
+            if (_selectedTiles.Count > 0)
+                Draw.Rect(_tileSelectTL, _tileSelectBR + new Vec2((float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y), Color.White, 3, false, 1f);
+            else {
+                float num1 = (float)(_editor.selectedTileX * _editor.tileGridSize.x);
+                float num2 = (float)(_editor.selectedTileY * _editor.tileGridSize.y);
+                Draw.Rect(new Vec2(num1, num2), new Vec2(num1 + (float)_editor.tileGridSize.x, num2 + (float)_editor.tileGridSize.y), Color.White, 0, false, 1f);
+            }
+        }
+    }
+}

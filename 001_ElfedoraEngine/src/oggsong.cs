@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+public class OggSong
+{
+	/// <summary>
+	/// Reads the whole file into memory. The leading '/' is trimmed so the path resolves against
+	/// the current directory. The returned stream's Position is at its end, so readers must rewind
+	/// it.
+	/// </summary>
+	public static MemoryStream Load(string oggFile, bool localContent = true)
+	{
+		oggFile = oggFile.TrimStart(new char[]
+		{
+			'/'
+		});
+		FileStream fileStream = File.OpenRead(oggFile);
+		MemoryStream memoryStream = new MemoryStream();
+		OggSong.CopyStream(fileStream, memoryStream);
+		fileStream.Close();
+		return memoryStream;
+	}
+
+	/// <summary>
+	/// Copies in 16 KB chunks until Read returns 0. Neither stream is closed here.
+	/// </summary>
+	public static void CopyStream(Stream input, Stream output)
+	{
+		byte[] array = new byte[16384];
+		int count;
+		while ((count = input.Read(array, 0, array.Length)) > 0)
+		{
+			output.Write(array, 0, count);
+		}
+	}
+}

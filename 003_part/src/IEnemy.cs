@@ -1,0 +1,7 @@
+/// <summary>
+/// Enemies whose rescued state can be read and set.
+/// </summary>
+interface IEnemy
+{
+    bool rescued { get; set; }
+}
