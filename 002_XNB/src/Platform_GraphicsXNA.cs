@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -90,11 +89,9 @@ public class Platform_GraphicsXNA : Platform_Graphics
 			{
 				// Leaving borderless mode puts the border back and restores the position saved on
 				// entry.
-				Application.EnableVisualStyles();
-				Form form = (Form)Form.FromHandle(_game.Window.Handle);
-				form.FormBorderStyle = FormBorderStyle.FixedSingle;
+				_game.Window.IsBorderless = false;
 				
-				form.Location = new System.Drawing.Point(_windowedFullscreenOriginalWindowPosition.x, _windowedFullscreenOriginalWindowPosition.y);
+				_game.Window.Position = new XNA.Point(_windowedFullscreenOriginalWindowPosition.x, _windowedFullscreenOriginalWindowPosition.y);
 			}
 			
 			TrySetResolution(resolution.scaledSize.x, resolution.scaledSize.y, false);
@@ -103,15 +100,13 @@ public class Platform_GraphicsXNA : Platform_Graphics
 		{
 			if (_fullscreenMode == FullscreenMode.Windowed)
 			{
-				Application.EnableVisualStyles();
-				Form form = (Form)Form.FromHandle(_game.Window.Handle);
-				form.FormBorderStyle = FormBorderStyle.None;
+				_game.Window.IsBorderless = true;
 				_graphics.SynchronizeWithVerticalRetrace = false;
 
 				// The position is saved so that line 240 can restore it when windowed mode
 				// returns.
-				_windowedFullscreenOriginalWindowPosition = new Point(form.Location.X, form.Location.Y);
-				form.Location = new System.Drawing.Point(0, 0);
+				_windowedFullscreenOriginalWindowPosition = new Point(_game.Window.Position.X, _game.Window.Position.Y);
+				_game.Window.Position = new XNA.Point(0, 0);
 				
 				// Borderless mode is a desktop-sized window, not exclusive fullscreen.
 				TrySetResolution(monitorResolution.x, monitorResolution.y, false);

@@ -62,7 +62,7 @@ public class Platform_MouseXNA : Platform_Mouse
     /// Previous minus current, so scrolling that lowers the wheel value gives a positive result; it
     /// is zero unless the wheel moved between the two samples.
     /// </summary>
-    public static float scroll
+    public override float scroll
     {
         get { return _mouseStatePrev.ScrollWheelValue - _mouseState.ScrollWheelValue; }
     }

@@ -19,7 +19,7 @@ public class Platform_Tex2DXNA : Platform_Tex2D
         try
         {
             MemoryStream m = new MemoryStream();
-            (tex._nativeObject as Texture2D).SaveAsPng(m, tex.width, tex.height);
+            (tex.GetNativeObject() as Texture2D).SaveAsPng(m, tex.width, tex.height);
             m.Flush();
             return Convert.ToBase64String(m.ToArray());
         }

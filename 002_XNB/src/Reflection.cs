@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
 using System.Reflection;
-using System.Windows.Forms;
 
 #if CONTENT || EDITOR
 public class AccessorInfo
@@ -81,7 +80,6 @@ public class InvalidClassMember : ClassMember
     }
 }
 
-public class ImplementableFunction : Attribute { }
 
 public static class Platform_Code
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Content;
 using System;
 using System.IO.Compression;
-using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
 using Microsoft.Xna.Framework;
 
 namespace Galnerex.XNB

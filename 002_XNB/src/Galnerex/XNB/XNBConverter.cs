@@ -51,7 +51,7 @@ namespace Galnerex.XNB
                     IXNBContentReader contentReader = readers[primaryAssetIndex - 1];
 
                     // We can now finally write the Decompiled XNB
-                    using (XNBBinaryWriter writer = new XNBBinaryWriter(File.Create(Path.GetDirectoryName(fileName) + "\\" + Path.GetFileNameWithoutExtension(fileName) + "." + contentReader.Extension)))
+                    using (XNBBinaryWriter writer = new XNBBinaryWriter(File.Create(Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + "." + contentReader.Extension))))
                     {
                         contentReader.Decompress(reader, writer);
                     }
