@@ -72,7 +72,7 @@ public static class Draw
         Graphics.renderer.DrawRepeatingTexture(pPosition, pSize, pSprite.frameTexture, pColor, pRotation, pOrigin, pDepth, shader, pSize.x / pSprite.frameTexture.width, pSize.y / pSprite.frameTexture.height);
     }
 
-    public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, float pRepeatX, float pRepeatY, int pDepth)
+    public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, float pRepeatX, float pRepeatY, int pDepth = 0)
     {
         pSprite.frameTexture.wrap = true;
         Graphics.renderer.DrawRepeatingTexture(pPosition, pSize, pSprite.frameTexture, pColor, pRotation, pOrigin, pDepth, shader, pRepeatX, pRepeatY);
@@ -101,7 +101,12 @@ public static class Draw
     /// <summary>
     /// Draws a texture scaled about an origin given in unscaled texture pixels.
     /// </summary>
-    public static void Tex2D(Tex2D pTexture, Vec2 pPosition, Rectangle? pSourceRectangle, Color pColor, float pRotation, Vec2 pOrigin, Vec2 pScale, int pDepth, bool pFlipH = false, bool pFlipV = false)
+    public static void Tex2D(Tex2D pTexture, Vec2 pPosition, Rectangle? pSourceRectangle, Color pColor)
+    {
+        Tex2D(pTexture, pPosition, pSourceRectangle, pColor, 0, Vec2.Zero, Vec2.One, 0);
+    }
+
+    public static void Tex2D(Tex2D pTexture, Vec2 pPosition, Rectangle? pSourceRectangle, Color pColor, float pRotation, Vec2 pOrigin, Vec2 pScale, int pDepth, bool hFlip = false, bool vFlip = false)
     {
         // The UI offset and depth are added only when the flag is set, no render target is active,
         // and a UI state is on the stack. Widgets that already place themselves in absolute stack
@@ -127,7 +132,7 @@ public static class Draw
         scaleH *= pScale.y;
         Vec4 _pos = new Vec4(pPosition.x, pPosition.y, scaleW, scaleH);
 
-        Graphics.renderer.DrawTex2D(pTexture, _pos, pSourceRectangle, pColor, pRotation, pOrigin, pDepth, shader, pFlipH, pFlipV);
+        Graphics.renderer.DrawTex2D(pTexture, _pos, pSourceRectangle, pColor, pRotation, pOrigin, pDepth, shader, hFlip, vFlip);
     }
 
     /// <summary>
@@ -195,6 +200,11 @@ public static class Draw
     /// Filled rectangles draw the blank square with scale BR minus TL. TL (10,10) and BR (30,20)
     /// give a scale of (20,10).
     /// </summary>
+    public static void Rect(Vec2 pTL, Vec2 pBR, Color pColor, float depth)
+    {
+        Rect(pTL, pBR, pColor, (int)depth);
+    }
+
     public static void Rect(Vec2 pTL, Vec2 pBR, Color pColor, int pDepth = 0, bool pFilled = true, float pBorderThickness = 1)
     {
         if (pFilled)
@@ -403,7 +413,7 @@ public static class Draw
     /// Dialogue frame: a stretched overlay and a tiled background, both inset by the style offsets,
     /// with the nine-slice border on top.
     /// </summary>
-    public static void UIDialogueBox(Vec2 pTL, Vec2 pBR, Color pColor, int pDepth, Sprite pBackgroundStyle = null, Sprite pOverlayStyle = null, Sprite pBorderStyle = null)
+    public static void UIDialogueBox(Vec2 pTL, Vec2 pBR, Color pColor, int pDepth = 0, Sprite pBackgroundStyle = null, Sprite pOverlayStyle = null, Sprite pBorderStyle = null)
     {
         if (pBackgroundStyle == null)
             pBackgroundStyle = Style.currentStyle.dialogueBox.background;
@@ -440,7 +450,7 @@ public static class Draw
     /// tiled, or stretched from a one-pixel strip when pStretch is set. The centre is always
     /// stretched from one pixel.
     /// </summary>
-    public static void UIBox(Sprite pStyle, Vec2 pTL, Vec2 pBR, Color pColor, bool pStretch, int pDepth)
+    public static void UIBox(Sprite pStyle, Vec2 pTL, Vec2 pBR, Color pColor, bool pStretch = false, int pDepth = 0)
     {
         // A sprite that is not already split into 9 frames is cut into a 3x3 grid. A 24x24 texture
         // becomes 8x8 slices.
@@ -523,7 +533,7 @@ public static class Draw
     /// right click closes the list and keeps the selection. The font scale is reset to 1 on every
     /// return.
     /// </summary>
-    public static int UIDropdown(List<string> pOptions, int pSelection, Vec2 pPosition, Vec2 pSize, int pDepth = 0, List<Sprite> pOptionImages = null, bool pSmall = false, Sprite pButtonDropdown = null, Sprite pButtonDropdownPressed = null)
+    public static int UIDropdown(List<string> pOptions, int pSelection, Vec2 pPosition, Vec2 pSize, int pDepth = 0, List<Sprite> icons = null, bool pSmall = false, Sprite pButtonDropdown = null, Sprite pButtonDropdownPressed = null, bool navigable = false)
     {
         if (pSmall)
             Style.currentStyle.dropdown.font.font.scale = new Vec2(0.5f, 0.5f);
@@ -542,9 +552,9 @@ public static class Draw
             UIButton(b, b, pPosition + new Vec2(pSize.x - b.w + 1, 0), pDepth);
             if (pSelection >= 0)
             {
-                if (pOptionImages != null)
+                if (icons != null)
                 {
-                    Sprite(pOptionImages[pSelection],
+                    Sprite(icons[pSelection],
                            pPosition + new Vec2(2, 2),
                            pDepth);
                 }
@@ -610,10 +620,10 @@ public static class Draw
             float width = 0;
             float elemHeight = 0;
 
-            if (pOptionImages != null)
+            if (icons != null)
             {
                 float iconHeight = 0;
-                foreach (var img in pOptionImages)
+                foreach (var img in icons)
                 {
                     width = Math.Max(img.w + 1, width);
                     iconHeight = Math.Max(img.h + 1, iconHeight);
@@ -676,9 +686,9 @@ public static class Draw
                                         position + new Vec2(12, 0),
                                         Style.currentStyle.dropdown.font.color, pDepth + 2, false);
                 }
-                else if (pOptionImages != null)
+                else if (icons != null)
                 {
-                    Draw.Sprite(pOptionImages[i], position, pDepth + 2);
+                    Draw.Sprite(icons[i], position, pDepth + 2);
                 }
                 else
                 {
@@ -711,7 +721,7 @@ public static class Draw
         return pSelection;
     }
 
-    public static bool UICheckBox(bool pValue, Vec2 pPosition, int pDepth, bool pHoverFrame = true)
+    public static bool UICheckBox(bool pValue, Vec2 pPosition, int pDepth = 0, bool pHoverFrame = true, bool navigable = false)
     {
         return Draw.UICheckBox(Style.currentStyle.checkbox, pValue, pPosition, pDepth, pHoverFrame);
     }
@@ -720,7 +730,7 @@ public static class Draw
     /// Returns the toggled value on a left press. The hit area uses the default checkbox style size
     /// whatever pStyle is. Hovering locks the UI so later widgets this frame ignore the mouse.
     /// </summary>
-    public static bool UICheckBox(Sprite pStyle, bool pValue, Vec2 pPosition, int pDepth, bool pHoverFrame = true)
+    public static bool UICheckBox(Sprite pStyle, bool pValue, Vec2 pPosition, int pDepth = 0, bool pHoverFrame = true)
     {
         bool hovering = false;
         if (!Draw.uiLocked &&

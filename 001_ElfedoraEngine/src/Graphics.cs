@@ -1,3 +1,4 @@
+using DuckGame;
 using System;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using DuckGame;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using DuckGame;
 public class LevelEditorViewport : ZoomingViewport
 {
 	public LevelData level

@@ -237,13 +237,13 @@ public class LevelViewport : LevelEditorViewport
 			}
 			// Holding F raises every thing by 100 depth for this draw only. The boost is taken
 			// away right after rendering, so the stored depth does not drift.
-			thing.depth = thing.depth + (float)depthBoost;
+			thing.depth = thing.depth + depthBoost;
 			Vec2 originalPosition = thing.position;
 			// The thing is drawn at its preview position and then given back its real position
 			// below. Its stored position only changes when the move is committed in Update.
 			thing.position = drawPosition;
 			thing.System_Do_EditorRender();
-			thing.depth = thing.depth - (float)depthBoost;
+			thing.depth = thing.depth - depthBoost;
 			if (this.selectedThing == thing)
 			{
 				Draw.Rect(thing.rect, Color.LightBlue, 100, false, 1f);

@@ -148,7 +148,7 @@ public class Pane : DataChunk
                 Vec3 pos = default(Vec3);
                 Vec3 scale = default(Vec3);
                 Quaternion rot = default(Quaternion);
-                transformMatrix.Decompose(ref pos, ref rot, ref scale);
+                transformMatrix.Decompose(out pos, out rot, out scale);
                 Math.Snap(new Vec2(scale.x, scale.y), 1, 1);
                 _camera.position = new Vec2(scale.x, scale.y);
             }

@@ -1,3 +1,4 @@
+using DuckGame;
 public class PlacedTile
 {
     public Vec2 position;

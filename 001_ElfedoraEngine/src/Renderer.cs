@@ -217,13 +217,13 @@ public class Renderer
         switch (this._sortMode)
         {
             case SpriteSortMode.Texture:
-                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(this.System_BatchCompareTexture));
+                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(System_BatchCompareTexture));
                 break;
             case SpriteSortMode.FrontToBack:
-                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(this.System_BatchCompareReverseDepth));
+                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(System_BatchCompareReverseDepth));
                 break;
             case SpriteSortMode.BackToFront:
-                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(this.System_BatchCompareDepth));
+                _base.batchItemList.Sort(new Comparison<SpriteRendererBatchItem>(System_BatchCompareDepth));
                 break;
             default:
                 break;

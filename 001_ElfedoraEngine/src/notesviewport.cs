@@ -1,3 +1,5 @@
+using DuckGame;
+using ElfedoraEngine;
 using System;
 using System.Collections.Generic;
 
@@ -209,9 +211,9 @@ public class NotesViewport : ZoomingViewport
 				}
 				if (endPosition.y == position.y)
 				{
-					Rectangle rectangle = new Rectangle(position, endPosition + new Vec2(6f, 6f));
+					Rectangle rectangle = new Rectangle(position, endPosition + new Vec2(6f, 6f) - position);
 					Draw.UIBox("engine/musiceditor/musicNote", rectangle.tl, rectangle.br, true, -1);
-					if (this.engineMain.Math_Collision_Point(this.mousePosition, rectangle))
+					if (Collision.Point(this.mousePosition, rectangle))
 					{
 						this._hover = current;
 					}
@@ -237,7 +239,7 @@ public class NotesViewport : ZoomingViewport
 						}) + new Vec2(0f, 3f);
 						if (i > 0)
 						{
-							Draw.TexturedLine(this.engineMain.Content_Get<Texture>("engine/musiceditor/musicNoteLine"), a, vec2, Color.White, 1f, -1);
+							Draw.TexturedLine(Assets.Load<Tex2D>("engine/musiceditor/musicNoteLine"), a, vec2, Color.White, 1f, -1);
 						}
 						a = vec2;
 					}
@@ -277,7 +279,7 @@ public class NotesViewport : ZoomingViewport
 					}) + new Vec2(0f, 3f);
 					if (i > 0)
 					{
-						Draw.TexturedLine(this.engineMain.Content_Get<Texture>("engine/musiceditor/musicNoteLine"), a2, vec5, Color.White, 1f, -1);
+						Draw.TexturedLine(Assets.Load<Tex2D>("engine/musiceditor/musicNoteLine"), a2, vec5, Color.White, 1f, -1);
 					}
 					a2 = vec5;
 				}

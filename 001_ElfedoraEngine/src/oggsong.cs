@@ -15,7 +15,7 @@ public class OggSong
 		{
 			'/'
 		});
-		FileStream fileStream = File.OpenRead(oggFile);
+		FileStream fileStream = System.IO.File.OpenRead(oggFile);
 		MemoryStream memoryStream = new MemoryStream();
 		OggSong.CopyStream(fileStream, memoryStream);
 		fileStream.Close();

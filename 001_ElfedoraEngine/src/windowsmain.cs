@@ -1,3 +1,4 @@
+using DuckGame;
 using System;
 using System.IO;
 using System.Reflection;

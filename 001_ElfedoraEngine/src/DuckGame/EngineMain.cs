@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using System.Reflection;
+using System.Linq;
 
 namespace DuckGame
 {
@@ -133,7 +134,7 @@ namespace DuckGame
             Shader.System_CompileShaders();
             // Static System_Initialize and System_Update are looked up whether public or not;
             // types without them are skipped.
-            List<Type> subclasses = Code.GetSubclasses(typeof(IEngineSystem));
+            List<Type> subclasses = Code.GetSubclasses(typeof(IEngineSystem)).ToList();
             foreach (Type subType in subclasses)
             {
                 MethodInfo initializeMethod = subType.GetMethod("System_Initialize", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);

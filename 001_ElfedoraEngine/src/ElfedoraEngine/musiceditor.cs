@@ -100,6 +100,60 @@ namespace ElfedoraEngine
 			Load((DataChunk)File.Load<ElfSongData>(pPath));
 		}
 
+		/// <summary>
+		/// Each layer's notes go into the song as a list of chunks, one a note.
+		/// </summary>
+		public override DataChunk Save(string pSaveName, bool pBackup = false)
+		{
+			ElfSongData data = new ElfSongData();
+			data.SetPath(pSaveName);
+			data.AddProperty("layers", new List<string>(_layers));
+			foreach (string layer in _layers)
+			{
+				List<DataChunk> layerNotes = new List<DataChunk>();
+				foreach (Note note in notes[layer])
+				{
+					DataChunk chunk = new DataChunk();
+					chunk.AddProperty("position", note.position);
+					chunk.AddProperty("endPosition", note.endPosition);
+					chunk.AddProperty("length", note.length);
+					chunk.AddProperty("startKey", note.startKey);
+					layerNotes.Add(chunk);
+				}
+				data.AddProperty("notes:" + layer, layerNotes);
+			}
+			return data;
+		}
+
+		public override void Load(DataChunk pData)
+		{
+			ClearProject();
+			_layers = pData.GetProperty<List<string>>("layers");
+			foreach (string layer in _layers)
+			{
+				notes[layer] = new List<Note>();
+				foreach (DataChunk chunk in pData.GetProperty<List<DataChunk>>("notes:" + layer))
+				{
+					notes[layer].Add(new Note
+					{
+						position = chunk.GetProperty<Vec2>("position"),
+						endPosition = chunk.GetProperty<Vec2>("endPosition"),
+						length = chunk.GetProperty<float>("length"),
+						startKey = chunk.GetProperty<int>("startKey")
+					});
+				}
+			}
+			_selectedLayer = 0;
+		}
+
+		public override void ClearProject()
+		{
+			if (_opl != null)
+				StopAllNotes();
+			foreach (List<Note> layerNotes in notes.Values)
+				layerNotes.Clear();
+		}
+
 		public void AddNote(Note pNote, string pLayer = null)
 		{
 			if (pLayer == null)
