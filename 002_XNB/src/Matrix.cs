@@ -71,7 +71,10 @@ public class Resolution
 {
     public Point size { get; private set; }
     public Point scaledSize { get; private set; }
-    public Point viewportSize { get { return scaledSize; } }
+    /// <summary>
+    /// The size of the frame that is rendered: the window's with high fidelity, else the game's.
+    /// </summary>
+    public Point viewportSize { get { return highFidelity ? scaledSize : size; } }
     public bool highFidelity { get; private set; }
 
     public Resolution(Point pSize, float pScaleFactor, bool pHighFidelity)

@@ -172,7 +172,7 @@ public abstract class Platform_Mouse
 public abstract class Platform_Keyboard
 {
     /// <summary>
-    /// The characters typed since the last update.
+    /// The characters typed since a text entry last set it.
     /// </summary>
     public static string input { get; set; } = "";
     public static bool repeat { get; set; }

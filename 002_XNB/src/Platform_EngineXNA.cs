@@ -63,7 +63,7 @@ public class Platform_EngineXNA : Game, IPlatformEngine
 }
 
 /// <summary>
-/// Key states by XNA key value; the characters typed since the last update go to input.
+/// Key states by XNA key value; the characters typed go to input.
 /// </summary>
 public class Platform_KeyboardXNA : Platform_Keyboard
 {
@@ -77,9 +77,19 @@ public class Platform_KeyboardXNA : Platform_Keyboard
         _state = Microsoft.Xna.Framework.Input.Keyboard.GetState();
     }
 
+    /// <summary>
+    /// Adds the characters typed since the last update to input; a backspace takes its last one
+    /// away.
+    /// </summary>
     public override void Porting_UpdateKeyboardString()
     {
-        input = typed.ToString();
+        foreach (char c in typed.ToString())
+        {
+            if (c == '\b')
+                input = input.Length > 0 ? input.Substring(0, input.Length - 1) : "";
+            else if (!char.IsControl(c))
+                input += c;
+        }
         typed.Clear();
     }
 
