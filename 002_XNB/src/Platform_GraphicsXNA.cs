@@ -154,11 +154,12 @@ public class Platform_GraphicsXNA : Platform_Graphics
 		Porting_SetViewport(viewport);
 
 		// highFidelity renders at window size; otherwise the frame renders at the logical size and
-		// is scaled up when presented.
+		// is scaled up when presented. The frame keeps its contents when layers with targets of
+		// their own switch away from it and back.
 		if (resolution.highFidelity)
-			backBuffer = new Platform_RenderTex2D(actualResolution.x, actualResolution.y, false, false);
+			backBuffer = new Platform_RenderTex2D(actualResolution.x, actualResolution.y, false, true);
 		else
-			backBuffer = new Platform_RenderTex2D(resolution.size.x, resolution.size.y, false, false);
+			backBuffer = new Platform_RenderTex2D(resolution.size.x, resolution.size.y, false, true);
 		
 		// The quad corners are ordered top-left, top-right, bottom-left, bottom-right to match
 		// screenRenderIndexBuffer's two triangles.
