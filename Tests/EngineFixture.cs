@@ -47,6 +47,8 @@ public static class Engine
                 Directory.SetCurrentDirectory(AppContext.BaseDirectory);
                 WindowsMain.main = DuckGame.EngineMain.Create(typeof(GameSetup), "witchisl", 256, 176, 3f, false);
                 _game = (Microsoft.Xna.Framework.Game)WindowsMain.main.platformObject;
+                // One update a frame, however long the tests take between frames.
+                _game.IsFixedTimeStep = false;
                 _game.RunOneFrame();
                 firstLevel = global::Level.current;
                 typeof(Keyboard).GetField("_base", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, keyboard);
@@ -96,11 +98,12 @@ public static class Engine
     }
 
     /// <summary>
-    /// Holds the key down for one frame.
+    /// Holds the keys down together for one frame.
     /// </summary>
-    public static void Press(Keys pKey)
+    public static void Press(params Keys[] pKeys)
     {
-        keyboard.pressed.Add((int)pKey);
+        foreach (Keys k in pKeys)
+            keyboard.pressed.Add((int)k);
         Frames(1);
         keyboard.pressed.Clear();
         Frames(1);

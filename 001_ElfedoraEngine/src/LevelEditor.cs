@@ -540,7 +540,7 @@ public class LevelEditor : EditorBase
                 // 2.
                 if (_selectedTileset == _tilesetStrings.Count - 1)
                 {
-                    string added = Draw.UIFileBrowser("Load Tileset", Assets.path, "*.png.xnb", false, new Vec2(pLayer.width / 2f - s.x / 2f, pLayer.height / 2f - s.y / 2f), s, 100);
+                    string added = Draw.UIFileBrowser("Load Tileset", Assets.path, "*.png", false, new Vec2(pLayer.width / 2f - s.x / 2f, pLayer.height / 2f - s.y / 2f), s, 100);
                     if (added == "@CANCEL")
                     {
                         _selectedTileset = -1;

@@ -120,6 +120,12 @@ public class Level : ThingList
             next.System_Do_Update();
             return;
         }
+        // F5 during a test play goes back to the editor that started it.
+        if (LevelEditor.current != null && this == _current && !(this is EditorBase) && Keyboard.Pressed(Keys.F5))
+        {
+            current = LevelEditor.current;
+            return;
+        }
         system_currentLevelReference = this;
         System_RefreshState();
         if (!_initialized)

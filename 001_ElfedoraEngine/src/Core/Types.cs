@@ -222,7 +222,7 @@ public enum Keys
     Left = XKeys.Left, Right = XKeys.Right, Up = XKeys.Up, Down = XKeys.Down,
     Space = XKeys.Space, Escape = XKeys.Escape, ENTER = XKeys.Enter,
     Delete = XKeys.Delete, DELETE = Delete,
-    F4 = XKeys.F4, F12 = XKeys.F12,
+    F4 = XKeys.F4, F5 = XKeys.F5, F12 = XKeys.F12,
     LeftControl = XKeys.LeftControl, RightControl = XKeys.RightControl,
     ControlLeftKey = LeftControl, ControlRightKey = RightControl,
     LeftShift = XKeys.LeftShift, RightShift = XKeys.RightShift,

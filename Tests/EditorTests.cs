@@ -1,0 +1,121 @@
+using System.Linq;
+using Xunit;
+
+[Collection("engine")]
+public class LevelEditorTests
+{
+    private static LevelEditor OpenEditor()
+    {
+        LevelEditor editor = Engine.Get(() => new LevelEditor());
+        Engine.Do(() => Level.current = editor);
+        Engine.Frames(2);
+        return editor;
+    }
+
+    private static PlacedTile Tile(LevelEditor pEditor, float pX, int pTile)
+    {
+        return new PlacedTile { position = new Vec2(pX, 16), grid = new Point(16, 16), tile = pTile, texture = pEditor._tilesetSprites[0] };
+    }
+
+    [Fact]
+    public void UndoAndRedoGoOneFrameAtATimeAndANewActionCutsRedo()
+    {
+        LevelEditor editor = OpenEditor();
+        Engine.Do(() => { editor.AddTile(Tile(editor, 0, 1)); editor.AddTile(Tile(editor, 16, 2)); });
+        Engine.Frames(1);
+        Thing wall = Engine.Get(() => LevelEditor.CreateThing(typeof(Player)));
+        Engine.Do(() => editor.AddThing(wall));
+        Engine.Frames(1);
+
+        Engine.Press(Keys.LeftControl, Keys.Z);
+        Assert.Equal(2, Engine.Get(() => editor.tiles.Count));
+        Assert.DoesNotContain(wall, Engine.Get(() => editor.placedThings.all));
+        Engine.Press(Keys.LeftControl, Keys.Z);
+        Assert.Empty(Engine.Get(() => editor.tiles));
+        Engine.Press(Keys.LeftControl, Keys.Y);
+        Assert.Equal(2, Engine.Get(() => editor.tiles.Count));
+        Engine.Press(Keys.LeftControl, Keys.LeftShift, Keys.Z);
+        Assert.Contains(wall, Engine.Get(() => editor.placedThings.all));
+
+        Engine.Press(Keys.LeftControl, Keys.Z);
+        Engine.Do(() => editor.RemoveTiles(new Vec2(0, 16)));
+        Engine.Frames(1);
+        Engine.Press(Keys.LeftControl, Keys.Y);
+        Assert.DoesNotContain(wall, Engine.Get(() => editor.placedThings.all));
+        Assert.Single(Engine.Get(() => editor.tiles));
+    }
+
+    [Fact]
+    public void SavedTilesAreReadBackByTheTileContainer()
+    {
+        LevelEditor editor = OpenEditor();
+        Engine.Do(() =>
+        {
+            editor.AddTile(Tile(editor, 32, 3), "Background");
+            editor.AddTile(Tile(editor, 48, 1), "Foreground");
+            LevelData data = (LevelData)editor.Save(null);
+            DuckGame.TileContainer container = new DuckGame.TileContainer();
+            container.Deserialize(data);
+            PlacedTile back = container.tiles["Background"].Single();
+            Assert.Equal(new Vec2(32, 16), back.position);
+            Assert.Equal(3, back.tile);
+            Assert.Equal("dungeontileset", back.texture.constructionString);
+            Assert.Equal(48f, container.tiles["Foreground"].Single().position.x);
+        });
+    }
+
+    [Fact]
+    public void GridSizesParseInEachWrittenFormAndFallBackToZero()
+    {
+        LevelEditor editor = OpenEditor();
+        Engine.Do(() =>
+        {
+            Assert.Equal(new Point(16, 16), editor.ParseGridSize("16"));
+            Assert.Equal(new Point(24, 8), editor.ParseGridSize("24x8"));
+            Assert.Equal(new Point(32, 32), editor.ParseGridSize("32 32"));
+            Assert.Equal(new Point(0, 0), editor.ParseGridSize(""));
+            Assert.Equal(new Point(0, 0), editor.ParseGridSize("big"));
+            Assert.Equal("24x8", editor.GridSizeToString(editor.ParseGridSize("24x8")));
+        });
+    }
+
+    [Fact]
+    public void AnActionMarksTheLevelUnsavedAndSavingClearsIt()
+    {
+        LevelEditor editor = OpenEditor();
+        Assert.False(Engine.Get(() => editor.unsaved));
+        Engine.Do(() => editor.AddTile(Tile(editor, 0, 0)));
+        Assert.True(Engine.Get(() => editor.unsaved));
+        string name = "unsaved_test.elfworld";
+        Engine.Do(() => editor.SaveProject(name));
+        Engine.Frames(2);
+        Assert.False(Engine.Get(() => editor.unsaved));
+        LevelData saved = Engine.Get(() => File.Load<LevelData>(Assets.path + name));
+        Engine.Do(() => File.Delete(Assets.path + name));
+        Assert.NotNull(saved.GetProperty("tiles", false));
+    }
+}
+
+[Collection("engine")]
+public class TestPlayTests
+{
+    [Fact]
+    public void TestPlayRunsTheEditorsLevelAndF5GoesBackToTheEditor()
+    {
+        LevelEditor editor = Engine.Get(() => new LevelEditor());
+        Engine.Do(() => Level.current = editor);
+        Engine.Frames(2);
+        Engine.Do(() =>
+        {
+            editor.AddThing(LevelEditor.CreateThing(typeof(Player)));
+            // What the editor's test button does.
+            LevelEditor.current = editor;
+            Level.Load(editor.Save("backups/unsaved level.elfworld", true) as LevelData, Level.defaultLevelType);
+        });
+        Engine.Frames(2);
+        Assert.Contains(Engine.Get(() => Level.current.all), t => t is Player);
+        Assert.IsNotType<LevelEditor>(Engine.Get(() => Level.current));
+        Engine.Press(Keys.F5);
+        Assert.Same(editor, Engine.Get(() => Level.current));
+    }
+}
