@@ -37,6 +37,8 @@ public class Platform_EngineXNA : Game, IPlatformEngine
     protected override void Initialize()
     {
         base.Initialize();
+        // A target that is drawn into anew starts transparent, as the engine's previews expect.
+        Microsoft.Xna.Framework.Graphics.GraphicsDevice.DiscardColor = Microsoft.Xna.Framework.Color.Transparent;
         _hook.System_Initialize();
     }
 
@@ -78,8 +80,8 @@ public class Platform_KeyboardXNA : Platform_Keyboard
     }
 
     /// <summary>
-    /// Adds the characters typed since the last update to input; a backspace takes its last one
-    /// away.
+    /// Adds the characters typed since the last update to input (Enter as '\r'); a backspace
+    /// takes its last one away.
     /// </summary>
     public override void Porting_UpdateKeyboardString()
     {
@@ -87,7 +89,7 @@ public class Platform_KeyboardXNA : Platform_Keyboard
         {
             if (c == '\b')
                 input = input.Length > 0 ? input.Substring(0, input.Length - 1) : "";
-            else if (!char.IsControl(c))
+            else if (!char.IsControl(c) || c == '\r')
                 input += c;
         }
         typed.Clear();

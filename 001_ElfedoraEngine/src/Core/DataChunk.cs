@@ -300,6 +300,15 @@ public static class File
     public static void Delete(string pPath) { System.IO.File.Delete(pPath); }
     public static string GetFileName(string pPath) { return Path.GetFileName(pPath); }
     public static string GetFileNameWithoutExtension(string pPath) { return Path.GetFileNameWithoutExtension(pPath); }
-    public static string[] GetFiles(string pPath, string pFilter, SearchOption pOption) { return Directory.GetFiles(pPath, pFilter, pOption); }
-    public static string[] GetDirectories(string pPath, string pFilter) { return Directory.GetDirectories(pPath, pFilter); }
+    /// <summary>
+    /// In name order, whatever order the file system keeps.
+    /// </summary>
+    public static string[] GetFiles(string pPath, string pFilter, SearchOption pOption) { return Sorted(Directory.GetFiles(pPath, pFilter, pOption)); }
+    public static string[] GetDirectories(string pPath, string pFilter) { return Sorted(Directory.GetDirectories(pPath, pFilter)); }
+
+    private static string[] Sorted(string[] pPaths)
+    {
+        Array.Sort(pPaths, StringComparer.OrdinalIgnoreCase);
+        return pPaths;
+    }
 }

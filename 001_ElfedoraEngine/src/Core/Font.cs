@@ -175,6 +175,7 @@ public class Textbox
     private int _maxLength;
     private bool _inFocus;
     private bool _replaceText;
+    private bool _focusClick;
 
     public Vec2 position { get; set; }
     public Vec2 size { get; set; }
@@ -215,6 +216,7 @@ public class Textbox
     public void GainFocus(bool pSelectAll)
     {
         _inFocus = true;
+        _focusClick = true;
         _replaceText = pSelectAll;
         Keyboard.input = pSelectAll ? "" : text;
     }
@@ -223,20 +225,25 @@ public class Textbox
     {
         if (!_inFocus)
             return;
-        if (Mouse.left == InputState.Pressed && !Mouse.Check(position, size))
+        // The click that gave the focus is not one elsewhere.
+        if (Mouse.left == InputState.Pressed && !_focusClick && !Mouse.Check(position, size))
         {
             _inFocus = false;
             return;
         }
+        _focusClick = false;
+        // A typed Enter is caught even when the frame that saw the key press went by unseen.
+        bool enter = Keyboard.input.Contains("\r") || Keyboard.Pressed(Keys.ENTER);
         string typed = Keyboard.input.Replace("\r", "").Replace("\n", "");
         if (typed.Length > _maxLength)
-            Keyboard.input = typed = typed.Substring(0, _maxLength);
+            typed = typed.Substring(0, _maxLength);
+        Keyboard.input = typed;
         if (!_replaceText || typed != "")
         {
             text = typed;
             _replaceText = false;
         }
-        if (enterConfirms && Keyboard.Pressed(Keys.ENTER))
+        if (enterConfirms && enter)
             _inFocus = false;
     }
 
