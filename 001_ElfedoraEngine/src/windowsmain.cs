@@ -43,6 +43,18 @@ public static class WindowsMain
 			{
 				BelteNex.startInEditor = true;
 			}
+			if (pArgs[i].Trim() == "-pixeleditor")
+			{
+				BelteNex.startInPixelEditor = true;
+			}
+			if (pArgs[i].Trim() == "-paneeditor")
+			{
+				BelteNex.startInPaneEditor = true;
+			}
+			if (pArgs[i].Trim() == "-musiceditor")
+			{
+				BelteNex.startInMusicEditor = true;
+			}
 		}
 		// Relative content paths, such as those given to OggSong.Load, resolve against the
 		// executable's folder.

@@ -5,4 +5,7 @@ public class BelteNex
     /// </summary>
     public static bool sharpDevelop;
     public static bool startInEditor;
+    public static bool startInPixelEditor;
+    public static bool startInPaneEditor;
+    public static bool startInMusicEditor;
 }

@@ -102,6 +102,21 @@ public class GameSetup : Program
             Level.current = new LevelEditor();
             return;
         }
+        if (BelteNex.startInPixelEditor)
+        {
+            Level.current = new PixelEditor();
+            return;
+        }
+        if (BelteNex.startInPaneEditor)
+        {
+            Level.current = new LevelEditorNew();
+            return;
+        }
+        if (BelteNex.startInMusicEditor)
+        {
+            Level.current = new ElfedoraEngine.MusicEditor();
+            return;
+        }
 
         // Normal play always starts from the title screen.
         Level.Load(File.Load<LevelData>(Assets.path + "titlescreen.elfworld"), Level.defaultLevelType);

@@ -37,6 +37,20 @@ public class Camera
         }
     }
 
+    /// <summary>
+    /// What a point of the screen is measured in: the window's pixels when the camera follows the
+    /// game's viewport (the frame may be drawn smaller and scaled up), else its own viewport's.
+    /// </summary>
+    private Vec2 screenSize
+    {
+        get
+        {
+            if (_viewportWidth < 0 || _viewportHeight < 0)
+                return Graphics.gameResolution.toVec2();
+            return new Vec2(_viewportWidth, _viewportHeight);
+        }
+    }
+
     public Vec2 position
     {
         get { return new Vec2(x, y); }
@@ -81,20 +95,20 @@ public class Camera
     }
 
     /// <summary>
-    /// A point of the viewport to the world point shown there.
+    /// A point of the screen to the world point shown there.
     /// </summary>
     public Vec2 transformScreenVector(Vec2 v)
     {
-        Vec2 s = viewportSize;
+        Vec2 s = screenSize;
         return new Vec2(v.x * width / s.x + x, v.y * height / s.y + y);
     }
 
     /// <summary>
-    /// A world point to where it shows in the viewport.
+    /// A world point to where it shows on the screen.
     /// </summary>
     public Vec2 transformWorldVector(Vec2 v)
     {
-        Vec2 s = viewportSize;
+        Vec2 s = screenSize;
         return new Vec2((v.x - x) * s.x / width, (v.y - y) * s.y / height);
     }
 }
