@@ -54,7 +54,8 @@ public class SoundTests
     [Fact]
     public void BuildCompilesArtFolderWavsIntoXnbsThatTheContentManagerLoads()
     {
-        string art = Path.Combine(AppContext.BaseDirectory, "../../assets/sfx_test");
+        string assets = Path.Combine(AppContext.BaseDirectory, "../../assets");
+        string art = Path.Combine(assets, "sfx_test");
         string xnb = Path.Combine(AppContext.BaseDirectory, "Content/sfx_test/beep.xnb");
         Directory.CreateDirectory(art);
         short[] samples = Enumerable.Range(0, 2205).Select(i => (short)(i % 100 * 100)).ToArray();
@@ -73,7 +74,8 @@ public class SoundTests
         }
         finally
         {
-            Directory.Delete(art, true);
+            // The tests' art folder exists only for this test; the editors would save into it.
+            Directory.Delete(assets, true);
             Directory.Delete(Path.GetDirectoryName(xnb), true);
         }
     }
