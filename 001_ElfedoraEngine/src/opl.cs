@@ -112,7 +112,10 @@ public class OPL : DynamicSound
 
 	private double baseHertz = 252.36300659179688;
 
-	private double sampleRate = 44100.0;
+	/// <summary>
+	/// The rate the voices are synthesized at: two of every three 44100 Hz output samples.
+	/// </summary>
+	private double sampleRate = 29400.0;
 
 	public static OPL CreateInstance(float pVolume)
 	{

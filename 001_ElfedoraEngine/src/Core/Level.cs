@@ -13,6 +13,7 @@ public class Level : ThingList
 
     /// <summary>
     /// The level the engine updates and renders. A level with its own resolution applies it.
+    /// Setting it drops a level loaded but not yet switched to.
     /// </summary>
     public static Level current
     {
@@ -20,6 +21,7 @@ public class Level : ThingList
         set
         {
             _current = value;
+            _nextLevel = null;
             system_currentLevelReference = value;
             if (value != null && Graphics.currentResolutionSettings != null)
             {

@@ -95,6 +95,9 @@ namespace ElfedoraEngine
 
 		public override string fileExtension => "elfsong";
 
+		// The editors' screen: its viewports take the UI as a quarter of the window's pixels.
+		protected override Resolution resolution => new Resolution(new Point(320, 200), 4f, true);
+
 		public override void Load(string pPath)
 		{
 			Load((DataChunk)File.Load<ElfSongData>(pPath));

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ElfedoraEngine;
+using Xunit;
+
+[Collection("engine")]
+public class MusicEditorTests
+{
+    private static T Private<T>(object pOwner, string pName)
+    {
+        return (T)pOwner.GetType().GetField(pName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pOwner);
+    }
+
+    private static MusicEditor OpenEditor()
+    {
+        MusicEditor editor = Engine.Get(() => new MusicEditor());
+        Engine.Do(() => Level.current = editor);
+        Engine.Frames(2);
+        return editor;
+    }
+
+    /// <summary>
+    /// The left channel of the next pBuffers buffers the synth fills.
+    /// </summary>
+    private static List<short> Render(OPL pOpl, int pBuffers)
+    {
+        List<short> samples = new List<short>();
+        for (int b = 0; b < pBuffers; b++)
+        {
+            pOpl.OnSoundDataRequested();
+            for (int i = 0; i < pOpl.buffer.Length; i += 4)
+                samples.Add(BitConverter.ToInt16(pOpl.buffer, i));
+        }
+        return samples;
+    }
+
+    private static double Frequency(List<short> pSamples)
+    {
+        int changes = Enumerable.Range(1, pSamples.Count - 1).Count(i => (pSamples[i - 1] < 0) != (pSamples[i] < 0));
+        return changes / 2.0 / (pSamples.Count / 44100.0);
+    }
+
+    [Fact]
+    public void AHeldKeySoundsAtItsPitchAndFadesAfterRelease()
+    {
+        MusicEditor editor = OpenEditor();
+        Engine.Do(() =>
+        {
+            OPL opl = Private<OPL>(editor, "_opl");
+            // Without the two modulators the carrier is a plain sine at the key's pitch.
+            opl.operators[0].parameters[4].value = 0;
+            opl.operators[1].parameters[4].value = 0;
+            editor.NoteOn(12);
+            Render(opl, 10);
+            Assert.InRange(Frequency(Render(opl, 50)), 252.363 * 2 * 0.99, 252.363 * 2 * 1.01);
+            editor.NoteOff(12);
+            editor.NoteOn(7);
+            Render(opl, 10);
+            List<short> held = Render(opl, 50);
+            Assert.InRange(Frequency(held), 252.363 * Math.Pow(2, 7 / 12.0) * 0.99, 252.363 * Math.Pow(2, 7 / 12.0) * 1.01);
+            editor.NoteOff(7);
+            Render(opl, 60);
+            Assert.True(Render(opl, 5).Max(s => Math.Abs((int)s)) < held.Max(s => Math.Abs((int)s)) / 20);
+        });
+    }
+
+    [Fact]
+    public void PlaybackSwitchesNotesOnAndOffAtTheirPositions()
+    {
+        MusicEditor editor = OpenEditor();
+        Note note = new Note { position = new Vec2(56, 0), endPosition = new Vec2(56, 0), startKey = 47 };
+        Engine.Do(() => editor.notes["1"].Add(note));
+        Engine.Press(Keys.Space);
+        Engine.Do(() =>
+        {
+            NotesViewport notes = Private<NotesViewport>(editor, "_notesWindow");
+            typeof(NotesViewport).GetField("_playPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(notes, 0UL);
+            note.oplNote = null;
+            // 56 px a second: the note's cell runs from 1 s to 63/56 s.
+            for (int i = 0; i < 44000; i++)
+                notes.ProcessSample();
+            Assert.Null(note.oplNote);
+            for (int i = 0; i < 200; i++)
+                notes.ProcessSample();
+            Assert.NotNull(note.oplNote);
+            Assert.Equal(47, note.oplNote.key);
+            for (int i = 0; i < 5500; i++)
+                notes.ProcessSample();
+            Assert.Null(note.oplNote);
+        });
+        Engine.Press(Keys.Space);
+    }
+
+    [Fact]
+    public void ASavedSongLoadsBackWithTheSameNotes()
+    {
+        MusicEditor editor = OpenEditor();
+        string path = Path.Combine(Path.GetTempPath(), "song_" + Guid.NewGuid().ToString("N") + ".elfsong");
+        Engine.Do(() =>
+        {
+            editor.AddNote(new Note { position = new Vec2(7, 14), endPosition = new Vec2(21, 28), startKey = 45 });
+            editor.AddNote(new Note { position = new Vec2(35, 0), endPosition = new Vec2(35, 0), startKey = 47 });
+            File.Save(editor.Save(path), path);
+            editor.ClearProject();
+            Assert.Empty(editor.notes["1"]);
+            editor.Load(path);
+            System.IO.File.Delete(path);
+            Assert.Equal(new[] { new Vec2(7, 14), new Vec2(35, 0) }, editor.notes["1"].Select(n => n.position));
+            Assert.Equal(new[] { new Vec2(21, 28), new Vec2(35, 0) }, editor.notes["1"].Select(n => n.endPosition));
+            Assert.Equal(new[] { 45, 47 }, editor.notes["1"].Select(n => n.startKey));
+        });
+    }
+}
