@@ -61,7 +61,8 @@ public class NotesViewport : ZoomingViewport
 				this._editor.StopAllNotes();
 			}
 		}
-		if (this._state == NotesViewport.NVState.None)
+		// Clicks on a dialogue or outside the window draw no notes.
+		if (this._state == NotesViewport.NVState.None && this.inFocus)
 		{
 			if (Mouse.left == InputState.Pressed)
 			{

@@ -303,6 +303,17 @@ namespace ElfedoraEngine
 				}
 				num++;
 			}
+			// File commands, as the editor has no buttons for them: Ctrl+S saves (Save As while
+			// the song has no name, or with Shift), Ctrl+O opens and Ctrl+N starts a new song.
+			if (Keyboard.Down(Keys.LeftControl) || Keyboard.Down(Keys.RightControl))
+			{
+				if (Keyboard.Pressed(Keys.S))
+					SaveProject(Keyboard.Down(Keys.LeftShift) || Keyboard.Down(Keys.RightShift) ? "" : _currentSaveName);
+				if (Keyboard.Pressed(Keys.O))
+					OpenProject();
+				if (Keyboard.Pressed(Keys.N))
+					NewProject();
+			}
 			_opl.Update();
 			base.Update();
 		}
