@@ -90,6 +90,12 @@ public class LevelEditorTests
         Engine.Do(() => editor.SaveProject(name));
         Engine.Frames(2);
         Assert.False(Engine.Get(() => editor.unsaved));
+        // Closing with unsaved changes is refused (the editor asks first); the game goes on.
+        Engine.Do(() => editor.AddTile(Tile(editor, 16, 0)));
+        Engine.Do(() => Platform_Engine.closing = true);
+        Engine.Frames(2);
+        Assert.False(Engine.Get(() => Platform_Engine.closing));
+        Assert.Same(editor, Engine.Get(() => Level.current));
         LevelData saved = Engine.Get(() => File.Load<LevelData>(Assets.path + name));
         Engine.Do(() => File.Delete(Assets.path + name));
         Assert.NotNull(saved.GetProperty("tiles", false));
@@ -117,5 +123,73 @@ public class TestPlayTests
         Assert.IsNotType<LevelEditor>(Engine.Get(() => Level.current));
         Engine.Press(Keys.F5);
         Assert.Same(editor, Engine.Get(() => Level.current));
+    }
+}
+
+[Collection("engine")]
+public class PixelAndPaneEditorTests
+{
+    [Fact]
+    public void ThePaletteKeepsItsRgbHsvAndHslListsInStep()
+    {
+        PixelEditor editor = Engine.Get(() => new PixelEditor());
+        Engine.Do(() => Level.current = editor);
+        Engine.Frames(2);
+        Engine.Do(() =>
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var rgb = (System.Collections.Generic.List<Color>)typeof(PixelEditor).GetField("_paletteColorsRGB", flags).GetValue(editor);
+            var hsv = (System.Collections.Generic.List<HSVColor>)typeof(PixelEditor).GetField("_paletteColorsHSV", flags).GetValue(editor);
+            var hsl = (System.Collections.Generic.List<HSLColor>)typeof(PixelEditor).GetField("_paletteColorsHSL", flags).GetValue(editor);
+            Assert.Equal(32, rgb.Count);
+            for (int i = 0; i < 32; i++)
+            {
+                Assert.Equal(rgb[i], hsv[i].ToRGB());
+                Assert.Equal(rgb[i], hsl[i].ToRGB());
+            }
+            Assert.Equal(240, hsv[0].hue, 3);
+        });
+    }
+
+    [Fact]
+    public void SplitsStopAtTheirNeighboursAndGivePaneRectangles()
+    {
+        LevelEditorNew editor = Engine.Get(() => new LevelEditorNew());
+        Engine.Do(() => Level.current = editor);
+        Engine.Frames(2);
+        Engine.Do(() =>
+        {
+            editor.DivideVertical(new Point(160, 100));
+            Assert.Equal(new Rectangle(0, 0, 160, 199), editor.GetPane(new Point(50, 50)));
+            Assert.Equal(new Rectangle(160, 0, 159, 199), editor.GetPane(new Point(200, 50)));
+            editor.DivideHorizontal(new Point(80, 60));
+            Assert.Equal(new Rectangle(0, 0, 160, 60), editor.GetPane(new Point(50, 30)));
+            Assert.Equal(new Rectangle(0, 60, 160, 139), editor.GetPane(new Point(50, 100)));
+            Assert.Equal(new Rectangle(160, 0, 159, 199), editor.GetPane(new Point(200, 30)));
+            Assert.Equal(0, editor.GetPane(new Point(-5, 30)).width);
+            var rectangles = (System.Collections.Generic.HashSet<Rectangle>)typeof(LevelEditorNew)
+                .GetField("_rectangles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor);
+            Assert.Equal(3, rectangles.Count);
+        });
+    }
+}
+
+[Collection("engine")]
+public class WindowTests
+{
+    [Fact]
+    public void F4TogglesABorderlessDesktopSizedWindow()
+    {
+        Engine.Frames(1);
+        Microsoft.Xna.Framework.Game game = (Microsoft.Xna.Framework.Game)WindowsMain.main.platformObject;
+        int windowed = Engine.Get(() => Platform_GraphicsXNA.device.PresentationParameters.BackBufferWidth);
+        Engine.Press(Keys.F4);
+        Engine.Frames(2);
+        Assert.Equal(Engine.Get(() => Graphics.monitorResolution.x), Engine.Get(() => Platform_GraphicsXNA.device.PresentationParameters.BackBufferWidth));
+        Assert.True(Engine.Get(() => game.Window.IsBorderless));
+        Engine.Press(Keys.F4);
+        Engine.Frames(2);
+        Assert.Equal(windowed, Engine.Get(() => Platform_GraphicsXNA.device.PresentationParameters.BackBufferWidth));
+        Assert.False(Engine.Get(() => game.Window.IsBorderless));
     }
 }

@@ -49,7 +49,7 @@ public class Pane : DataChunk
     {
         get
         {
-            return _camera.mouse;
+            return _camera.transformScreenVector(Mouse.position - rectangle.tl);
         }
     }
     /// <summary>
@@ -212,7 +212,11 @@ public class Pane : DataChunk
         r.width -= 5;
         r.height -= 5;
 
-        Layer.Current.SetCameraWithoutViewport(_camera);
+        // The pane's camera shows its view in the pane's part of the screen: as a camera of the
+        // whole screen, that is one moved and widened by the pane's place and size.
+        Rectangle full = rectangle;
+        float sx = _camera.width / full.width, sy = _camera.height / full.height;
+        Layer.Current.SetCameraWithoutViewport(new Camera(_camera.x - full.x * sx, _camera.y - full.y * sy, Layer.UI.width * sx, Layer.UI.height * sy, -1, -1));
         Graphics.scissor = r * 4;
         int xtiles = 100;
         int ytiles = 100;
