@@ -4,14 +4,6 @@ using Xunit;
 [Collection("engine")]
 public class LevelEditorTests
 {
-    private static LevelEditor OpenEditor()
-    {
-        LevelEditor editor = Engine.Get(() => new LevelEditor());
-        Engine.Do(() => Level.current = editor);
-        Engine.Frames(2);
-        return editor;
-    }
-
     private static PlacedTile Tile(LevelEditor pEditor, float pX, int pTile)
     {
         return new PlacedTile { position = new Vec2(pX, 16), grid = new Point(16, 16), tile = pTile, texture = pEditor._tilesetSprites[0] };
@@ -20,7 +12,7 @@ public class LevelEditorTests
     [Fact]
     public void UndoAndRedoGoOneFrameAtATimeAndANewActionCutsRedo()
     {
-        LevelEditor editor = OpenEditor();
+        LevelEditor editor = Engine.Open<LevelEditor>();
         Engine.Do(() => { editor.AddTile(Tile(editor, 0, 1)); editor.AddTile(Tile(editor, 16, 2)); });
         Engine.Frames(1);
         Thing wall = Engine.Get(() => LevelEditor.CreateThing(typeof(Player)));
@@ -48,7 +40,7 @@ public class LevelEditorTests
     [Fact]
     public void SavedTilesAreReadBackByTheTileContainer()
     {
-        LevelEditor editor = OpenEditor();
+        LevelEditor editor = Engine.Open<LevelEditor>();
         Engine.Do(() =>
         {
             editor.AddTile(Tile(editor, 32, 3), "Background");
@@ -67,7 +59,7 @@ public class LevelEditorTests
     [Fact]
     public void GridSizesParseInEachWrittenFormAndFallBackToZero()
     {
-        LevelEditor editor = OpenEditor();
+        LevelEditor editor = Engine.Open<LevelEditor>();
         Engine.Do(() =>
         {
             Assert.Equal(new Point(16, 16), editor.ParseGridSize("16"));
@@ -82,7 +74,7 @@ public class LevelEditorTests
     [Fact]
     public void AnActionMarksTheLevelUnsavedAndSavingClearsIt()
     {
-        LevelEditor editor = OpenEditor();
+        LevelEditor editor = Engine.Open<LevelEditor>();
         Assert.False(Engine.Get(() => editor.unsaved));
         Engine.Do(() => editor.AddTile(Tile(editor, 0, 0)));
         Assert.True(Engine.Get(() => editor.unsaved));
@@ -108,9 +100,7 @@ public class TestPlayTests
     [Fact]
     public void TestPlayRunsTheEditorsLevelAndF5GoesBackToTheEditor()
     {
-        LevelEditor editor = Engine.Get(() => new LevelEditor());
-        Engine.Do(() => Level.current = editor);
-        Engine.Frames(2);
+        LevelEditor editor = Engine.Open<LevelEditor>();
         Engine.Do(() =>
         {
             editor.AddThing(LevelEditor.CreateThing(typeof(Player)));
@@ -132,9 +122,7 @@ public class PixelAndPaneEditorTests
     [Fact]
     public void ThePaletteKeepsItsRgbHsvAndHslListsInStep()
     {
-        PixelEditor editor = Engine.Get(() => new PixelEditor());
-        Engine.Do(() => Level.current = editor);
-        Engine.Frames(2);
+        PixelEditor editor = Engine.Open<PixelEditor>();
         Engine.Do(() =>
         {
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
@@ -154,9 +142,7 @@ public class PixelAndPaneEditorTests
     [Fact]
     public void SplitsStopAtTheirNeighboursAndGivePaneRectangles()
     {
-        LevelEditorNew editor = Engine.Get(() => new LevelEditorNew());
-        Engine.Do(() => Level.current = editor);
-        Engine.Frames(2);
+        LevelEditorNew editor = Engine.Open<LevelEditorNew>();
         Engine.Do(() =>
         {
             editor.DivideVertical(new Point(160, 100));

@@ -110,6 +110,18 @@ public static class Engine
     }
 
     /// <summary>
+    /// Makes a new level of that kind (an editor, say) current and runs the frames that
+    /// initialize it.
+    /// </summary>
+    public static T Open<T>() where T : global::Level, new()
+    {
+        T level = Get(() => new T());
+        Do(() => global::Level.current = level);
+        Frames(2);
+        return level;
+    }
+
+    /// <summary>
     /// Loads level data the way the game does, and runs the frame that switches to it.
     /// </summary>
     public static Level Load(LevelData pData)

@@ -14,14 +14,6 @@ public class MusicEditorTests
         return (T)pOwner.GetType().GetField(pName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pOwner);
     }
 
-    private static MusicEditor OpenEditor()
-    {
-        MusicEditor editor = Engine.Get(() => new MusicEditor());
-        Engine.Do(() => Level.current = editor);
-        Engine.Frames(2);
-        return editor;
-    }
-
     /// <summary>
     /// The left channel of the next pBuffers buffers the synth fills.
     /// </summary>
@@ -46,7 +38,7 @@ public class MusicEditorTests
     [Fact]
     public void AHeldKeySoundsAtItsPitchAndFadesAfterRelease()
     {
-        MusicEditor editor = OpenEditor();
+        MusicEditor editor = Engine.Open<MusicEditor>();
         Engine.Do(() =>
         {
             OPL opl = Private<OPL>(editor, "_opl");
@@ -70,7 +62,7 @@ public class MusicEditorTests
     [Fact]
     public void PlaybackSwitchesNotesOnAndOffAtTheirPositions()
     {
-        MusicEditor editor = OpenEditor();
+        MusicEditor editor = Engine.Open<MusicEditor>();
         Note note = new Note { position = new Vec2(56, 0), endPosition = new Vec2(56, 0), startKey = 47 };
         Engine.Do(() => editor.notes["1"].Add(note));
         Engine.Press(Keys.Space);
@@ -97,7 +89,7 @@ public class MusicEditorTests
     [Fact]
     public void ASavedSongLoadsBackWithTheSameNotes()
     {
-        MusicEditor editor = OpenEditor();
+        MusicEditor editor = Engine.Open<MusicEditor>();
         string path = Path.Combine(Path.GetTempPath(), "song_" + Guid.NewGuid().ToString("N") + ".elfsong");
         Engine.Do(() =>
         {
