@@ -73,11 +73,6 @@ public class Camera
     public Vec2 br { get { return position + size; } }
 
     /// <summary>
-    /// The mouse in this camera's world.
-    /// </summary>
-    public Vec2 mouse { get { return transformScreenVector(Mouse.position); } }
-
-    /// <summary>
     /// World to viewport: move by -position, then scale the view size to the viewport size.
     /// </summary>
     public Matrix matrix

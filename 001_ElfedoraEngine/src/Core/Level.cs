@@ -116,8 +116,8 @@ public class Level : ThingList
     {
         if (_nextLevel != null && this == _current)
         {
+            // Setting current also clears _nextLevel.
             Level next = _nextLevel;
-            _nextLevel = null;
             current = next;
             next.System_Do_Update();
             return;
