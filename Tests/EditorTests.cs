@@ -161,6 +161,63 @@ public class PixelAndPaneEditorTests
 }
 
 [Collection("engine")]
+public class FilePaneTests
+{
+    /// <summary>
+    /// Where the confirmation dialogue draws its first option in a pane, with the layout it works
+    /// out in the layer the pane draws on.
+    /// </summary>
+    private static Vec2 FirstOption(string pCaption, string pText, params string[] pOptions)
+    {
+        return Engine.Get(() =>
+        {
+            Font caption = Style.currentStyle.textCaption.font;
+            Font text = Style.currentStyle.text.font;
+            float width = pOptions.Sum(o => caption.GetWidth(o) + 12);
+            float w = Math.Max(Math.Max(width, caption.GetWidth(pCaption)), 100);
+            text.maxWidth = (int)w;
+            float h = text.GetHeight(pText) + text.characterHeight * 2 + 18;
+            text.maxWidth = 0;
+            return new Vec2(Layer.Background.width / 2 - width / 2, Layer.Background.height / 2 + h / 2 - text.characterHeight - 6);
+        });
+    }
+
+    [Fact]
+    public void DeletingAFolderNodeAsksAndOkRemovesItWithWhatItHolds()
+    {
+        string assets = System.IO.Path.Combine(System.AppContext.BaseDirectory, "../../assets");
+        string folder = System.IO.Path.Combine(assets, "afolder");
+        System.IO.Directory.CreateDirectory(folder);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "inside.txt"), "x");
+        try
+        {
+            LevelEditorNew editor = Engine.Open<LevelEditorNew>();
+            Engine.Press(Keys.P);
+            // The folder is the first node, in the pane's top-left cell.
+            Engine.Do(() => Mouse.position = new Vec2(10, 10));
+            Engine.Click(InputState.None, InputState.Pressed, InputState.Released);
+            string question = "Are you sure you want to delete afolder?";
+            foreach (bool ok in new[] { false, true })
+            {
+                Engine.Press(Keys.Delete);
+                Vec2 option = FirstOption("Delete File", question, "OK", "CANCEL");
+                Engine.Do(() => Mouse.position = option + new Vec2(ok ? 3 : Style.currentStyle.textCaption.font.GetWidth("OK") + 15, 3));
+                Engine.Click(InputState.Pressed, InputState.Released);
+                Assert.Equal(!ok, System.IO.Directory.Exists(folder));
+            }
+            Engine.Frames(1);
+            var pane = ((System.Collections.Generic.List<Pane>)typeof(LevelEditorNew).GetField("_panes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(editor)).Single();
+            var nodes = (System.Collections.Generic.List<FileNode>)pane.GetType().GetField("_files", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pane);
+            Assert.DoesNotContain(nodes, n => n.name == "afolder");
+        }
+        finally
+        {
+            System.IO.Directory.Delete(assets, true);
+        }
+    }
+}
+
+[Collection("engine")]
 public class WindowTests
 {
     [Fact]

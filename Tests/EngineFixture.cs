@@ -19,6 +19,7 @@ public static class Engine
     private static readonly object _startLock = new object();
     private static bool _started;
     public static readonly TestKeyboard keyboard = new TestKeyboard();
+    public static readonly TestMouse mouse = new TestMouse();
     /// <summary>
     /// The current level after the first frame.
     /// </summary>
@@ -52,6 +53,7 @@ public static class Engine
                 _game.RunOneFrame();
                 firstLevel = global::Level.current;
                 typeof(Keyboard).GetField("_base", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, keyboard);
+                typeof(Mouse).GetField("_base", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, mouse);
             }, false);
         }
     }
@@ -95,6 +97,31 @@ public static class Engine
             for (int i = 0; i < pCount; i++)
                 _game.RunOneFrame();
         });
+    }
+
+    /// <summary>
+    /// Runs the engine's update alone, as the game loop does when drawing lags behind.
+    /// </summary>
+    public static void Updates(int pCount)
+    {
+        Do(() =>
+        {
+            for (int i = 0; i < pCount; i++)
+                WindowsMain.main.System_Update();
+        });
+    }
+
+    /// <summary>
+    /// Runs a frame with the left button in each state in turn, at the pointer's place.
+    /// </summary>
+    public static void Click(params InputState[] pStates)
+    {
+        foreach (InputState s in pStates)
+        {
+            mouse.left = s;
+            Frames(1);
+        }
+        mouse.left = InputState.None;
     }
 
     /// <summary>
@@ -178,6 +205,24 @@ public class TestKeyboard : Platform_Keyboard
     public override bool Porting_Pressed(int pMapping) { return pressed.Contains(pMapping); }
     public override bool Porting_Released(int pMapping) { return false; }
     public override bool Porting_Down(int pMapping) { return pressed.Contains(pMapping); }
+}
+
+/// <summary>
+/// A mouse that the tests move (in window pixels) and press; an update takes up where it was moved
+/// to.
+/// </summary>
+public class TestMouse : Platform_Mouse
+{
+    public Vec2 next;
+    public InputState left;
+
+    public override Vec2 position { get { return mousePos; } set { mousePos = next = value; } }
+    public override float scroll { get { return 0; } }
+    public override void Porting_Update() { mousePos = next; }
+    public override void Porting_UpdatePrev(bool pUI) { }
+    public override InputState Porting_GetLeftButtonState() { return left; }
+    public override InputState Porting_GetMiddleButtonState() { return InputState.None; }
+    public override InputState Porting_GetRightButtonState() { return InputState.None; }
 }
 
 [CollectionDefinition("engine", DisableParallelization = true)]

@@ -105,4 +105,26 @@ public class MusicEditorTests
             Assert.Equal(new[] { 45, 47 }, editor.notes["1"].Select(n => n.startKey));
         });
     }
+
+    [Fact]
+    public void ADragMovesAKnobOrSliderByThePointersMoveSinceTheLastDraw()
+    {
+        MusicEditor editor = Engine.Open<MusicEditor>();
+        List<OPLParameter> carrier = Engine.Get(() => Private<OPL>(editor, "_opl").operators[0].parameters);
+        // The first operator's Attack knob, then its Volume slider (grabbed above its knob).
+        foreach ((int parameter, Vec2 at, float moveDown, float expected) in new[] { (0, new Vec2(9, 75), -50f, 0.75f), (4, new Vec2(58, 60), 26f, 0.24f) })
+        {
+            Engine.Do(() => { carrier[parameter].value = parameter == 0 ? 0.25f : 0.5f; Mouse.position = at; });
+            Engine.Click(InputState.Pressed);
+            Vec2 grab = Engine.mouse.mousePos;
+            // The move is seen by the first of three updates before the next draw.
+            Engine.mouse.left = InputState.Down;
+            Engine.mouse.next = grab + new Vec2(0, moveDown);
+            Engine.Updates(2);
+            Engine.Frames(1);
+            Assert.Equal(expected, Engine.Get(() => carrier[parameter].value), 3);
+            Assert.Equal(grab, Engine.mouse.mousePos);
+            Engine.Click(InputState.Released);
+        }
+    }
 }

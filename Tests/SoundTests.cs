@@ -18,11 +18,30 @@ public class SoundTests
         return Enumerable.Range(0, pBuffer.Length / 4).Select(i => BitConverter.ToInt16(pBuffer, i * 4)).ToArray();
     }
 
+    /// <summary>
+    /// A mono file's samples, as 16-bit values.
+    /// </summary>
+    private static short[] Decoded(string pFile)
+    {
+        using (NVorbis.VorbisReader reader = new NVorbis.VorbisReader(pFile))
+        {
+            float[] samples = new float[reader.TotalSamples + 4096];
+            int count = reader.ReadSamples(samples, 0, samples.Length);
+            return samples.Take(count).Select(v => (short)(Math.Max(-1f, Math.Min(1f, v)) * short.MaxValue)).ToArray();
+        }
+    }
+
+    private static short[] Buffers(int pCount)
+    {
+        return Enumerable.Range(0, pCount).SelectMany(i => { Stream().OnSoundDataRequested(); return Left(Stream().buffer); }).ToArray();
+    }
+
     [Fact]
     public void MusicDecodesAnOggSongIntoTheSamplesItSubmits()
     {
         Engine.Do(() =>
         {
+            short[] decoded = Decoded("data/tone441.ogg");
             Song song = new Song(OggSong.Load("data/tone441.ogg"), "tone");
             song.Play(false);
             Assert.Equal("tone", Music.currentSong);
@@ -35,14 +54,13 @@ public class SoundTests
             Assert.InRange(left.Max(), 12000, 20000);
             Assert.Equal(left, Left(stream.buffer).Select((s, i) => BitConverter.ToInt16(stream.buffer, i * 4 + 2)).ToArray());
 
-            // Past its end a song that does not loop gives silence, and one that loops starts again.
-            for (int i = 0; i < 30; i++)
-                stream.OnSoundDataRequested();
-            Assert.All(Left(stream.buffer), s => Assert.Equal(0, s));
+            // Over the buffers each decoded sample comes once, in order; past its end a song that
+            // does not loop gives silence, and one that loops goes on from its first sample.
+            short[] submitted = left.Concat(Buffers(30)).ToArray();
+            Assert.Equal(decoded, submitted.Take(decoded.Length));
+            Assert.All(submitted.Skip(decoded.Length), s => Assert.Equal(0, s));
             song.Play(true);
-            for (int i = 0; i < 30; i++)
-                Stream().OnSoundDataRequested();
-            Assert.Contains(Left(Stream().buffer), s => s > 10000);
+            Assert.Equal(decoded.Concat(decoded).Take(30 * 441), Buffers(30));
 
             new Song(null, "other").Stop();
             Assert.Equal("tone", Music.currentSong);

@@ -297,7 +297,16 @@ public static class File
 
     public static bool Exists(string pPath) { return System.IO.File.Exists(pPath); }
     public static bool DirectoryExists(string pPath) { return Directory.Exists(pPath); }
-    public static void Delete(string pPath) { System.IO.File.Delete(pPath); }
+    /// <summary>
+    /// Removes a file, or a folder with what it holds.
+    /// </summary>
+    public static void Delete(string pPath)
+    {
+        if (Directory.Exists(pPath))
+            Directory.Delete(pPath, true);
+        else
+            System.IO.File.Delete(pPath);
+    }
     public static string GetFileName(string pPath) { return Path.GetFileName(pPath); }
     public static string GetFileNameWithoutExtension(string pPath) { return Path.GetFileNameWithoutExtension(pPath); }
     /// <summary>

@@ -69,12 +69,18 @@ public static class Music
     internal class MusicStream : DynamicSound
     {
         private const int OutputRate = 44100;
+        private Song _song;
         private VorbisReader _reader;
         private bool _loop;
         private float[] _decoded = new float[0];
+        // The decoded frames not used yet, at the start of _decoded, and where in them the next
+        // buffer starts.
+        private int _kept;
+        private double _position;
 
         public MusicStream(Song pSong, bool pLoop) : base(pSong.name, 1f, 0f, 0f, pLoop)
         {
+            _song = pSong;
             _loop = pLoop;
             _reader = new VorbisReader(new MemoryStream(pSong.data.ToArray()), true);
         }
@@ -86,33 +92,40 @@ public static class Music
             int frames = buffer.Length / 4;
             int channels = _reader.Channels;
             double step = (double)_reader.SampleRate / OutputRate;
-            int needed = (int)System.Math.Ceiling(frames * step) + 1;
+            int needed = (int)(_position + frames * step) + 1;
             if (_decoded.Length < needed * channels)
-                _decoded = new float[needed * channels];
-            int read = 0;
-            while (read < needed)
+                Array.Resize(ref _decoded, needed * channels);
+            while (_kept < needed)
             {
-                int got = _reader.ReadSamples(_decoded, read * channels, (needed - read) * channels) / channels;
+                int got = _reader.ReadSamples(_decoded, _kept * channels, (needed - _kept) * channels) / channels;
                 if (got > 0)
                 {
-                    read += got;
+                    _kept += got;
                     continue;
                 }
                 if (!_loop)
                     break;
-                _reader.SamplePosition = 0;
+                // A new reader: after a seek back to 0, NVorbis can decode fewer frames than the
+                // file holds.
+                _reader = new VorbisReader(new MemoryStream(_song.data.ToArray()), true);
             }
             for (int i = 0; i < frames; i++)
             {
-                int source = (int)(i * step);
+                int source = (int)(_position + i * step);
                 for (int c = 0; c < 2; c++)
                 {
-                    float v = source < read ? _decoded[source * channels + System.Math.Min(c, channels - 1)] : 0f;
+                    float v = source < _kept ? _decoded[source * channels + System.Math.Min(c, channels - 1)] : 0f;
                     short s = (short)(System.Math.Max(-1f, System.Math.Min(1f, v)) * short.MaxValue);
                     buffer[i * 4 + c * 2] = (byte)s;
                     buffer[i * 4 + c * 2 + 1] = (byte)(s >> 8);
                 }
             }
+            // The frames used are dropped and the rest kept for the next buffer.
+            _position += frames * step;
+            int used = (int)_position;
+            _position -= used;
+            _kept = System.Math.Max(0, _kept - used);
+            Array.Copy(_decoded, used * channels, _decoded, 0, _kept * channels);
             SubmitBuffer(buffer, 0, buffer.Length);
         }
     }
