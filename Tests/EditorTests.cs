@@ -57,6 +57,22 @@ public class LevelEditorTests
     }
 
     [Fact]
+    public void EachShippedLevelOpensInTheEditorWithItsThingsInPlace()
+    {
+        LevelEditor editor = Engine.Open<LevelEditor>();
+        foreach (string level in new[] { "titlescreen.elfworld", "ludummaze.elfworld", "winscreen.elfworld" })
+        {
+            Engine.Do(() =>
+            {
+                LevelData data = File.Load<LevelData>(Assets.path + level);
+                editor.Load(Assets.path + level);
+                Assert.Equal(data.objects.objects.Select(c => (Code.TypeFromString(c.GetProperty<string>("type")), c.GetProperty<float>("x"), c.GetProperty<float>("y"))),
+                    editor.placedThings.all.Select(t => (t.GetType(), t.x, t.y)));
+            });
+        }
+    }
+
+    [Fact]
     public void GridSizesParseInEachWrittenFormAndFallBackToZero()
     {
         LevelEditor editor = Engine.Open<LevelEditor>();
