@@ -491,9 +491,9 @@ namespace ElfedoraEngine
 				}
 				if (_grab != null)
 				{
-					// The pointer's move since the last draw put it back at the grab point,
-					// however many updates ran since: 100 px of vertical drag spans the whole
-					// range, and moving up raises the value.
+					// Each draw puts the pointer back at the grab point, so its offset from there
+					// is its move since the last draw, however many updates ran: 100 px of
+					// vertical drag spans the whole range, and moving up raises the value.
 					_grab.value -= (_grab.max - _grab.min) / 100f * (Mouse.positionScreen.y - _mouseGrabPosition.y);
 					_grab.value = Math.Clamp(_grab.value, _grab.min, _grab.max);
 					// The slider keeps the cursor on its knob, and knobs hold it at the grab
