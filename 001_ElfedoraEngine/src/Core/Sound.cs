@@ -69,7 +69,7 @@ public static class Music
     internal class MusicStream : DynamicSound
     {
         private const int OutputRate = 44100;
-        private Song _song;
+        private byte[] _data;
         private VorbisReader _reader;
         private bool _loop;
         private float[] _decoded = new float[0];
@@ -80,9 +80,9 @@ public static class Music
 
         public MusicStream(Song pSong, bool pLoop) : base(pSong.name, 1f, 0f, 0f, pLoop)
         {
-            _song = pSong;
+            _data = pSong.data.ToArray();
             _loop = pLoop;
-            _reader = new VorbisReader(new MemoryStream(pSong.data.ToArray()), true);
+            _reader = new VorbisReader(new MemoryStream(_data), true);
         }
 
         public override void OnSoundDataRequested()
@@ -107,7 +107,7 @@ public static class Music
                     break;
                 // A new reader: after a seek back to 0, NVorbis can decode fewer frames than the
                 // file holds.
-                _reader = new VorbisReader(new MemoryStream(_song.data.ToArray()), true);
+                _reader = new VorbisReader(new MemoryStream(_data), true);
             }
             for (int i = 0; i < frames; i++)
             {
