@@ -60,6 +60,39 @@ public class MusicEditorTests
     }
 
     [Fact]
+    public void AnEnvelopeKnobAtItsBottomIsInstantAndTheSynthKeepsSounding()
+    {
+        MusicEditor editor = Engine.Open<MusicEditor>();
+        Engine.Do(() =>
+        {
+            OPL opl = Private<OPL>(editor, "_opl");
+            List<OPLParameter> carrier = opl.operators[2].parameters;
+            // Attack, Decay, Sustain and Release: Attack at 0, then Release at 0, then Decay at
+            // 0 under a full Sustain, each followed by a note at the default knobs.
+            foreach (float[] knobs in new[] { new[] { 0f, 0.2f, 0.9f, 0.1f }, new[] { 0.1f, 0.2f, 0.9f, 0f }, new[] { 0.1f, 0f, 1f, 0.1f } })
+            {
+                for (int k = 0; k < 4; k++)
+                    carrier[k].value = knobs[k];
+                editor.NoteOn(12);
+                Render(opl, 10);
+                Assert.DoesNotContain(opl.floatBuffer, float.IsNaN);
+                editor.NoteOff(12);
+                List<short> released = Render(opl, 1);
+                Assert.DoesNotContain(opl.floatBuffer, float.IsNaN);
+                if (knobs[3] == 0f)
+                    Assert.True(released.Skip(50).Max(s => Math.Abs((int)s)) < 300);
+                Render(opl, 20);
+                for (int k = 0; k < 4; k++)
+                    carrier[k].value = new[] { 0.1f, 0.2f, 0.9f, 0.1f }[k];
+                editor.NoteOn(12);
+                Assert.True(Render(opl, 5).Max(s => Math.Abs((int)s)) > 3000);
+                editor.NoteOff(12);
+                Render(opl, 40);
+            }
+        });
+    }
+
+    [Fact]
     public void PlaybackSwitchesNotesOnAndOffAtTheirPositions()
     {
         MusicEditor editor = Engine.Open<MusicEditor>();

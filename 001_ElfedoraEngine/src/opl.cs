@@ -244,16 +244,16 @@ public class OPL : DynamicSound
 							OPLParameter oPLParameter3 = this.operators[j].parameters[2];
 							OPLParameter oPLParameter4 = this.operators[j].parameters[3];
 							// Attack length is value squared times maxTime. Attack 0.1 gives 0.01,
-							// which is 500 steps of 2E-05.
+							// which is 500 steps of 2E-05; an attack of 0 is at the level at once.
 							float num8 = oPLParameter.value * oPLParameter.value;
-							num7 = Math.Min(time / (num8 * oPLParameter.maxTime), 1f);
+							num7 = time >= num8 * oPLParameter.maxTime ? 1f : time / (num8 * oPLParameter.maxTime);
 							float num9 = time - num8 * oPLParameter.maxTime;
 							if (num9 > 0f)
 							{
 								// Past the attack, the level falls toward Sustain in proportion to
 								// the time over the attack, and it is clamped so it never drops
-								// below Sustain.
-								num7 -= num9 / (oPLParameter2.value * oPLParameter2.maxTime) * (num7 - oPLParameter3.value);
+								// below Sustain. A decay of 0 is at Sustain at once.
+								num7 -= oPLParameter2.value > 0f ? num9 / (oPLParameter2.value * oPLParameter2.maxTime) * (num7 - oPLParameter3.value) : num7 - oPLParameter3.value;
 								if ((double)num7 < (double)oPLParameter3.value)
 								{
 									num7 = oPLParameter3.value;
@@ -261,7 +261,8 @@ public class OPL : DynamicSound
 							}
 							if (!current.active)
 							{
-								num7 *= 1f - current.releaseTime / (oPLParameter4.value * oPLParameter4.maxTime);
+								// A release of 0 ends the note at once.
+								num7 *= oPLParameter4.value > 0f ? 1f - current.releaseTime / (oPLParameter4.value * oPLParameter4.maxTime) : 0f;
 							}
 							// Operator 0 sets the first modulation depth, operator 1 the second,
 							// and operator 2 the carrier output level.
