@@ -69,6 +69,7 @@ public class MusicEditorTests
             List<OPLParameter> carrier = opl.operators[2].parameters;
             // Attack, Decay, Sustain and Release: Attack at 0, then Release at 0, then Decay at
             // 0 under a full Sustain, each followed by a note at the default knobs.
+            float[] defaults = carrier.Take(4).Select(p => p.value).ToArray();
             foreach (float[] knobs in new[] { new[] { 0f, 0.2f, 0.9f, 0.1f }, new[] { 0.1f, 0.2f, 0.9f, 0f }, new[] { 0.1f, 0f, 1f, 0.1f } })
             {
                 for (int k = 0; k < 4; k++)
@@ -83,7 +84,7 @@ public class MusicEditorTests
                     Assert.True(released.Skip(50).Max(s => Math.Abs((int)s)) < 300);
                 Render(opl, 20);
                 for (int k = 0; k < 4; k++)
-                    carrier[k].value = new[] { 0.1f, 0.2f, 0.9f, 0.1f }[k];
+                    carrier[k].value = defaults[k];
                 editor.NoteOn(12);
                 Assert.True(Render(opl, 5).Max(s => Math.Abs((int)s)) > 3000);
                 editor.NoteOff(12);
