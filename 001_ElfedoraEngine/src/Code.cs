@@ -353,9 +353,8 @@ public static class Code
 	{
 		List<Type> lBaseTypes = null;
 
-		// The cache was filled with stopAt = Thing, so it is only read for other stopAt values,
-		// which can return a list cut at a different point.
-		if (stopAt != typeof(Thing) && _allThingBaseTypes.TryGetValue(t, out lBaseTypes))
+		// The cache was filled with stopAt = Thing, so it is only read for that stopAt.
+		if (stopAt == typeof(Thing) && _allThingBaseTypes.TryGetValue(t, out lBaseTypes))
 		{
 			return lBaseTypes;
 		}

@@ -64,6 +64,12 @@ public static class Draw
 
     public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, int pDepth)
     {
+        // The UI offset and depth are added as in Tex2D, so tiled parts line up with the corners.
+        if (_applyOffset && Draw._oldRenderer == null && Draw.uistate != null)
+        {
+            pPosition += Draw.uistate.drawOffset;
+            pDepth += Draw.uistate.depth + 1;
+        }
         // Wrapping is turned on for the texture itself so the repeat factors tile it, and it stays
         // on after this call.
         pSprite.frameTexture.wrap = true;
@@ -74,6 +80,11 @@ public static class Draw
 
     public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, float pRepeatX, float pRepeatY, int pDepth = 0)
     {
+        if (_applyOffset && Draw._oldRenderer == null && Draw.uistate != null)
+        {
+            pPosition += Draw.uistate.drawOffset;
+            pDepth += Draw.uistate.depth + 1;
+        }
         pSprite.frameTexture.wrap = true;
         Graphics.renderer.DrawRepeatingTexture(pPosition, pSize, pSprite.frameTexture, pColor, pRotation, pOrigin, pDepth, shader, pRepeatX, pRepeatY);
     }
@@ -1269,6 +1280,8 @@ public static class Draw
                             {
                                 Draw._fileBrowserSubfolder = Draw._fileBrowserSubfolder + path + "/";
                             }
+                            // Another folder's listing starts at its first entry.
+                            Draw._fileBrowserScrollOffset = 0;
                         }
                         else
                         {
@@ -1321,7 +1334,7 @@ public static class Draw
 
     public static UIButtonState UIButton(string pText, Sprite pStyle, Sprite pStylePressed, float x, float y, int pDepth = 0, float pWidth = 0, float pHeight = 0)
     {
-        return Draw.UIButton(pText, pStyle, pStylePressed, new Vec2(x, y), pDepth);
+        return Draw.UIButton(pText, pStyle, pStylePressed, new Vec2(x, y), pDepth, pWidth, pHeight);
     }
 
     /// <summary>
@@ -1552,7 +1565,8 @@ public static class Draw
     public static void UIStartStrip(bool pHorizontal)
     {
         UIStartStrip();
-        strip.horizontal = pHorizontal;
+        if (strip != null)
+            strip.horizontal = pHorizontal;
     }
 
     /// <summary>
@@ -1596,8 +1610,8 @@ public static class Draw
         if (pTrayStyle != null)
         {
             Draw.UIBox(pTrayStyle, tl, br, pDepth: strip.depth - 1);
-            _lastUIDrawWidth = br.x;
-            _lastUIDrawHeight = br.y; 
+            _lastUIDrawWidth = br.x - tl.x;
+            _lastUIDrawHeight = br.y - tl.y;
         }
 
         if (Mouse.position.x > tl.x &&

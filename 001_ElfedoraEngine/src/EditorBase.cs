@@ -272,6 +272,7 @@ public abstract class EditorBase : Level
                     _actionListIndex++;
                     if (_actionListIndex < _actions.Count)
                     {
+                        _actionsSinceSave = true;
                         foreach (IEditorAction mAction in _actions[_actionListIndex])
                         {
                             mAction.Run();
@@ -288,6 +289,8 @@ public abstract class EditorBase : Level
                     _performingUndo = true;
                     // Undo reverts the current step, then moves back. At index 0 it undoes the
                     // empty base list, so it has no effect.
+                    if (_actionListIndex > 0)
+                        _actionsSinceSave = true;
                     foreach (IEditorAction mAction in _actions[_actionListIndex])
                     {
                         mAction.Undo();

@@ -83,8 +83,8 @@ public class InputDevice
 	}
 
     /// <summary>
-    /// Returns true if any button bound to the action is in the requested state. A name with no
-    /// binding always gives false.
+    /// Returns true if any button bound to the action is in the requested state (for Idle, if none
+    /// is held). A name with no binding always gives false.
     /// </summary>
     public virtual bool Check(string control, InputState state)
     {
@@ -132,6 +132,7 @@ public class InputDevice
                     return false;
                 }
             }
+            return true;
         }
 
         return false;

@@ -198,9 +198,11 @@ public class Layer
     private string _name;
 
     private RenderTex2D _oldTarget;
+    private Layer _outerLayer;
 
     internal void System_BeginRendering()
     {
+        _outerLayer = _currentRenderingLayer;
         _currentRenderingLayer = this;
         BeginRendering();
     }
@@ -231,12 +233,12 @@ public class Layer
             Talk.System_Render();
         }
 
-        // Reset first so RenderTargetToScreen sees the default renderer, unless a nested layer is
-        // still rendering.
-        Graphics.renderer = null;
+        // Reset first so RenderTargetToScreen sees the default renderer, or, while an enclosing
+        // layer is still rendering, that layer's renderer and camera.
+        Graphics.renderer = _outerLayer != null ? _outerLayer._renderer : null;
+        _currentRenderingLayer = _outerLayer;
 
         EndRendering();
-        _currentRenderingLayer = null;
     }
 
     public virtual void EndRendering()

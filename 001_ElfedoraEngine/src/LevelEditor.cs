@@ -207,9 +207,7 @@ public class LevelEditor : EditorBase
 
         // Collected first, then removed, because RemoveTile changes the list being walked.
         List<PlacedTile> tilesToRemove = new List<PlacedTile>();
-        // Scans the selected layer's tiles even when pLayer names another layer, while removal
-        // uses pLayer.
-        foreach (PlacedTile t in tiles)
+        foreach (PlacedTile t in _tiles[pLayer])
         {
             if ((t.position - pPosition).length < 0.1f)
             {
@@ -510,7 +508,7 @@ public class LevelEditor : EditorBase
             Vec2 lt = new Vec2(106f, 1f);
             Vec2 rb = new Vec2(318f, 187f);
             Draw.UIBox("engine/editor/genericTitleTray", lt, rb, true);
-            string saveFile = "Unsaved Level*";
+            string saveFile = "Unsaved Level";
             if (_currentSaveName != "")
             {
                 saveFile = _currentSaveName;
@@ -627,10 +625,10 @@ public class LevelEditor : EditorBase
                 Draw.UIBox("engine/editor/innerBorder", pos, pos + new Vec2(level.info.gridSize.x + 3, level.info.gridSize.y + 3), true);
                 int tileX = selectedTileX;
                 int tileY = selectedTileY;
-                // The source rectangle uses the level grid size, not the selected tile grid size;
+                // The source rectangle uses the selected tile grid size, as the tile window does;
                 // for example tile (2,1) on a 16 grid starts at (32,16).
                 Draw.Tex2D(_tileWindow.tileset.texture, pos + new Vec2(2, 2),
-                    new Rectangle(tileX * level.info.gridSize.x, tileY * level.info.gridSize.y, level.info.gridSize.x, level.info.gridSize.y),
+                    new Rectangle(tileX * tileGridSize.x, tileY * tileGridSize.y, tileGridSize.x, tileGridSize.y),
                     Color.White);
             }
             else if (_selectedTab == 1)

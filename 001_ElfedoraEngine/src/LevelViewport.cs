@@ -786,13 +786,14 @@ public class LevelViewport : LevelEditorViewport
 				if (this._state == LevelViewport.LVState.MakingSelection)
 				{
 					Draw.uiLocked = true;
-					// With Shift held, the current selection is kept and the box adds to it. The
-					// box contents are rebuilt every frame, so shrinking the box removes items
+					// With Shift held, the selection at the press is kept and the box adds to it.
+					// The box contents are rebuilt every frame, so shrinking the box removes items
 					// again. The kept items are skipped in the box pass and appended at the end,
 					// so nothing is listed twice.
 					if (Keyboard.Down(Keys.LeftShift) || Keyboard.Down(Keys.RightShift))
 					{
-						this._additionalSelection = new List<object>(this._selection);
+						if (Mouse.left == InputState.Pressed)
+							this._additionalSelection = new List<object>(this._selection);
 					}
 					else
 					{

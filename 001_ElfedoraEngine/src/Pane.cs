@@ -149,8 +149,7 @@ public class Pane : DataChunk
                 Vec3 scale = default(Vec3);
                 Quaternion rot = default(Quaternion);
                 transformMatrix.Decompose(out pos, out rot, out scale);
-                Math.Snap(new Vec2(scale.x, scale.y), 1, 1);
-                _camera.position = new Vec2(scale.x, scale.y);
+                _camera.position = Math.Snap(new Vec2(pos.x, pos.y), 1, 1);
             }
 
             if (Keyboard.Down(Keys.Space))

@@ -175,12 +175,13 @@ public class Params : IEngineSystem
 			if (lParts.Length > 1)
 			{
 				s = lParts[0];
-				// Splitting on ')' leaves a trailing empty piece; IndexOf returns -1 there, so
-				// Substring throws and the catch stops parsing after the last field.
+				// Splitting on ')' leaves a trailing empty piece, which is passed over.
 				var lProperties = lParts[1].Split(')');
 				foreach (var lParameter in lProperties)
 				{
 					var lACopyOfThisParameter = lParameter;
+					if (lACopyOfThisParameter.Trim() == "")
+						continue;
 
 					if (lACopyOfThisParameter.StartsWith(","))
 					{

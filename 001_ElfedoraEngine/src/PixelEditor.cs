@@ -462,7 +462,7 @@ public class PixelEditor : Level
                     int colorIndex = y * 8 + x;
                     // The hit box spans the gap to the left and above, so every pixel of the grid
                     // maps to one swatch.
-                    if (Mouse.x > pos.x - 1 && Mouse.x <= pos.x + 5 && Mouse.y > pos.y - 1 && Mouse.y < pos.y + 5)
+                    if (Mouse.x >= pos.x - 1 && Mouse.x < pos.x + 5 && Mouse.y >= pos.y - 1 && Mouse.y < pos.y + 5)
                     {
                         _hoveredPaletteColor = colorIndex;
                         hoveringPalette = true;

@@ -59,10 +59,11 @@ public class Renderer
 
     public void Begin(Matrix pViewMatrix)
     {
-        viewMatrix = pViewMatrix;
-        // Calling Begin twice flushes the batch already queued.
+        // Calling Begin twice flushes the batch already queued, under the matrix it was queued
+        // with.
         if (_beginCalled)
             End();
+        viewMatrix = pViewMatrix;
 
         // Only immediate mode prepares buffers at Begin; the other modes do it in End.
         if (_sortMode == SpriteSortMode.Immediate)

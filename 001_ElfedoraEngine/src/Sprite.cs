@@ -463,7 +463,7 @@ public class Sprite : HasTransform
 	/// </summary>
 	public Sprite(Sprite pSprite)
 	{
-		_texture = pSprite.texture;
+		_texture = pSprite._texture;
 		_frameWidth = pSprite.w;
 		_frameHeight = pSprite.h;
 		_frame = pSprite._frame;
@@ -611,19 +611,19 @@ public class Sprite : HasTransform
                                 }
                                 else if (center == "l" || center == "left")
                                 {
-                                    sprite.center = new Vec2(0, 0);
+                                    sprite.center = new Vec2(0, (float)(sprite.height / 2));
                                 }
                                 else if (center == "r" || center == "right")
                                 {
-                                    sprite.center = new Vec2((float)sprite.width, 0);
+                                    sprite.center = new Vec2((float)sprite.width, (float)(sprite.height / 2));
                                 }
                                 else if (center == "t" || center == "top")
                                 {
-                                    sprite.center = new Vec2(0, 0);
+                                    sprite.center = new Vec2((float)(sprite.width / 2), 0);
                                 }
                                 else if (center == "b" || center == "bottom")
                                 {
-                                    sprite.center = new Vec2(0, (float)sprite.height);
+                                    sprite.center = new Vec2((float)(sprite.width / 2), (float)sprite.height);
                                 }
                                 else
                                 {

@@ -333,9 +333,9 @@ public class Thing : HasTransform
 		}
 		set
 		{
-			// Replaces any existing sprite list with a list of just this sprite.
-			_spriteList = new SpriteList(new Sprite[] {value});
-			if (sprite.center == Vec2.Zero)
+			// Replaces any existing sprite list with a list of just this sprite; null clears it.
+			_spriteList = value != null ? new SpriteList(new Sprite[] {value}) : null;
+			if (value != null && sprite.center == Vec2.Zero)
 			{
 				sprite.center = center;
 			}
@@ -388,7 +388,7 @@ public class Thing : HasTransform
 	{
 		get
 		{
-			return Code.GetBaseTypes(GetType(), null);
+			return Code.GetBaseTypes(GetType(), typeof(Thing));
 		}
 	}
 	

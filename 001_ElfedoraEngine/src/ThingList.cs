@@ -124,7 +124,9 @@ public class ThingList
 			
 			if (_objectsByTypeToRemove != null)
 			{
-				_objectsByTypeToRemove.Add(obj);
+				// An object added in the same window only leaves the queue of additions.
+				if (!_objectsByTypeToAdd.Remove(obj))
+					_objectsByTypeToRemove.Add(obj);
 			}
 			else
 			{

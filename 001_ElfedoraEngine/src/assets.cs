@@ -72,7 +72,7 @@ public class Assets
 
             #region Get the texture on the object system
             Tex2D mTex2d = null;
-            lock (_allTextures)
+            lock (_async_loadLock)
             {
                 _allTextures.TryGetValue(name, out mTex2d);
             }
@@ -198,7 +198,7 @@ public class Assets
     public static string[] GetFiles(string path, string filter = "*.*", bool pFullPath = false)
     {
         path = path.Replace('\\', '/');
-        path = path.Trim('/');
+        path = path.TrimEnd('/');
         string mCurrentFolder = System.IO.Directory.GetCurrentDirectory() + "/";
         mCurrentFolder = mCurrentFolder.Replace('\\', '/');
 
@@ -229,7 +229,7 @@ public class Assets
     public static string[] GetDirectories(string path, bool pFullPath = false)
     {
         path = path.Replace('\\', '/');
-        path = path.Trim('/');
+        path = path.TrimEnd('/');
         string mCurrentFolder = System.IO.Directory.GetCurrentDirectory() + "/";
         mCurrentFolder = mCurrentFolder.Replace('\\', '/');
 

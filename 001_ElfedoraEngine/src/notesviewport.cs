@@ -77,7 +77,8 @@ public class NotesViewport : ZoomingViewport
 			}
 			// Right-click removes the first note under the cursor, using an 8 by 7 hit box. The
 			// loop stops right after the removal so it does not keep enumerating a changed
-			// collection.
+			// collection. A layer with no note list yet has nothing to remove.
+			if (this._editor.notes.ContainsKey(this._editor._layers[this._editor._selectedLayer]))
 			foreach (Note current in this._editor.notes[this._editor._layers[this._editor._selectedLayer]])
 			{
 				if (this.mousePosition.x > current.position.x && this.mousePosition.x < current.position.x + 8f && this.mousePosition.y > current.position.y && this.mousePosition.y < current.position.y + 7f && Mouse.right == InputState.Pressed)
@@ -161,6 +162,7 @@ public class NotesViewport : ZoomingViewport
 		{
 			this._playPosition += 1uL;
 			double num = (float)this._playPosition / 44100f * 56f;
+			if (this._editor.notes.ContainsKey(this._editor._layers[this._editor._selectedLayer]))
 			foreach (Note current in this._editor.notes[this._editor._layers[this._editor._selectedLayer]])
 			{
 				// A note covers [position.x, endPosition.x + 7), so its last grid cell is

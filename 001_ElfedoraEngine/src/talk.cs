@@ -34,6 +34,8 @@ public class Talk : IEngineSystem
         Talk mDialogue = new Talk();
         mDialogue.text = pText;
         mDialogue.character = pCharacter;
+        // The new dialogue is typed out from its first letter.
+        _progress = 0;
 
         _dialogues.Push(mDialogue);
     }
@@ -95,6 +97,8 @@ public class Talk : IEngineSystem
         }
         else
         {
+            // With nothing left to show the text stops at once while the box shrinks.
+            _opened = false;
             _lerp.x = Lerp.Value(_lerp.x, 0.1f, 0.1f);
             _lerp.y = Lerp.Value(_lerp.y, 0.2f, 0.2f);
         }

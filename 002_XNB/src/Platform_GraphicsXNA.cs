@@ -126,13 +126,14 @@ public class Platform_GraphicsXNA : Platform_Graphics
 		// aspect is height over width of the logical resolution, the inverse of screenAspect
 		// below.
 		aspect = (float)resolution.size.y / (float)resolution.size.x;
-		float screenAspect = (float)actualResolution.x / (float)actualResolution.y;
+		float screenAspect = (float)resolution.size.x / (float)resolution.size.y;
 
 		int viewportWidth = _graphics.PreferredBackBufferWidth;
-		// Fit to full width first. Example: 1920×1080 gives 1920 / 1.777… + 0.5 → 1080.
+		// Fit to full width first. Example: 320×200 on 1920×1080 gives 1920 / 1.6 + 0.5 → 1200.
 		int viewportHeight = (int)((float)viewportWidth / screenAspect + 0.5f);
 
-		// If the height overflows, fit to full height instead and derive the width.
+		// If the height overflows, fit to full height instead and derive the width: 1080 × 1.6 →
+		// 1728, with bars at the sides.
 		if (viewportHeight > _graphics.PreferredBackBufferHeight)
 		{
 			viewportHeight = _graphics.PreferredBackBufferHeight;
@@ -161,22 +162,23 @@ public class Platform_GraphicsXNA : Platform_Graphics
 		else
 			backBuffer = new Platform_RenderTex2D(resolution.size.x, resolution.size.y, false, true);
 		
-		// The quad corners are ordered top-left, top-right, bottom-left, bottom-right to match
-		// screenRenderIndexBuffer's two triangles.
+		// The quad covers the viewport, as the window's own viewport is full size again once the
+		// frame is presented. Its corners are ordered top-left, top-right, bottom-left,
+		// bottom-right to match screenRenderIndexBuffer's two triangles.
 		_screenRenderVertexBuffer = new VertexPositionColorTexture[4];
-		_screenRenderVertexBuffer[0].Position = new Vector3(0, 0, 0);
+		_screenRenderVertexBuffer[0].Position = new Vector3(viewport.x, viewport.y, 0);
 		_screenRenderVertexBuffer[0].TextureCoordinate = new Vector2(0,0);
 		_screenRenderVertexBuffer[0].Color = (XNA.Color)Color.ToXNA(Color.White);
 
-		_screenRenderVertexBuffer[1].Position = new Vector3(actualResolution.x, 0, 0);
+		_screenRenderVertexBuffer[1].Position = new Vector3(viewport.x + viewport.width, viewport.y, 0);
 		_screenRenderVertexBuffer[1].TextureCoordinate = new Vector2(1, 0);
 		_screenRenderVertexBuffer[1].Color = (XNA.Color)Color.ToXNA(Color.White);
 
-		_screenRenderVertexBuffer[2].Position = new Vector3(0, actualResolution.y, 0);
+		_screenRenderVertexBuffer[2].Position = new Vector3(viewport.x, viewport.y + viewport.height, 0);
 		_screenRenderVertexBuffer[2].TextureCoordinate = new Vector2(0, 1);
 		_screenRenderVertexBuffer[2].Color = (XNA.Color)Color.ToXNA(Color.White);
 
-		_screenRenderVertexBuffer[3].Position = new Vector3(actualResolution.x, actualResolution.y, 0);
+		_screenRenderVertexBuffer[3].Position = new Vector3(viewport.x + viewport.width, viewport.y + viewport.height, 0);
 		_screenRenderVertexBuffer[3].TextureCoordinate = new Vector2(1, 1);
 		_screenRenderVertexBuffer[3].Color = (XNA.Color)Color.ToXNA(Color.White);
 		

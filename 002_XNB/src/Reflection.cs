@@ -195,7 +195,9 @@ public static class Platform_Code
             accessorInfo = new AccessorInfo();
             accessorInfo.type = field.FieldType;
 
-            accessorInfo.setAccessor = BuildSetAccessorField(t, field);
+            // A readonly field has no setter.
+            if (!field.IsInitOnly)
+                accessorInfo.setAccessor = BuildSetAccessorField(t, field);
             accessorInfo.getAccessor = BuildGetAccessorField(t, field);
         }
         else if (property != null)
@@ -233,11 +235,11 @@ public static class Platform_Code
     //This does not work with value types.
     public static Func<object, object> BuildGetAccessorProperty(Type t, PropertyInfo property)
     {
-        if (property.GetGetMethod() == null)
+        if (property.GetGetMethod(true) == null)
             return null;
 
         ParameterExpression o = Expression.Parameter(typeof(object), "o");
-        return Expression.Lambda<Func<object, object>>(Expression.Convert(Expression.Property(property.GetGetMethod().IsStatic ? null : Expression.Convert(o, t), property), typeof(object)), new ParameterExpression[] { o }).Compile();
+        return Expression.Lambda<Func<object, object>>(Expression.Convert(Expression.Property(property.GetGetMethod(true).IsStatic ? null : Expression.Convert(o, t), property), typeof(object)), new ParameterExpression[] { o }).Compile();
     }
     
     public static Func<object, object> BuildGetAccessorField(Type t, FieldInfo field)

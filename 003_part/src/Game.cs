@@ -29,10 +29,10 @@ public class EntryPoint
         }
 
         var prefix = "main_engine.lib.";
-        var name = args.Name;
+        var name = new AssemblyName(args.Name).Name;
         // Requests for "main_engine" are served from the resource named for "beltenex_engine".
         if (name == "main_engine") name = "beltenex_engine";
-        var fullName = new AssemblyName(name).Name + ".dll";
+        var fullName = name + ".dll";
 
         Assembly assembly = null;
 

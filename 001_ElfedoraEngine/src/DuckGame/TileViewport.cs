@@ -99,7 +99,7 @@ namespace DuckGame {
                             Vec2 vec = new Vec2((float)(_editor.tileGridSize.x * tX), (float)(_editor.tileGridSize.y * tY));
                             if (Collision.Rect(selectionRectangle, new Rectangle(vec.x, vec.y, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y))) {
                                 // Same row-major index as GetTileX/GetTileY.
-                                _selectedTiles.Add(tY * tileset.width / _editor.tileGridSize.x + tX);
+                                _selectedTiles.Add(tY * (tileset.width / _editor.tileGridSize.x) + tX);
                                 if (vec.x < _tileSelectTL.x || vec.y < _tileSelectTL.y)
                                     _tileSelectTL = vec;
                                 if (vec.x > _tileSelectBR.x || vec.y > _tileSelectBR.y)

@@ -142,9 +142,9 @@ namespace DuckGame {
                     _didPan = false;
                 }
             }
-            // Checked even outside the viewport, so a release elsewhere still ends a click or a
-            // Space pan.
-            if (Mouse.left == InputState.Released) {
+            // Checked even outside the viewport, so a release elsewhere, or Space let go with the
+            // button up, still ends a click or a Space pan.
+            if (Mouse.left == InputState.Released || Mouse.left == InputState.None) {
                 if (!Keyboard.Down(Keys.Space))
                     _spacePan = false;
                 _frameClicked = false;
