@@ -98,6 +98,13 @@ public class LevelEditorTests
         Engine.Do(() => editor.SaveProject(name));
         Engine.Frames(2);
         Assert.False(Engine.Get(() => editor.unsaved));
+        // Undoing, or redoing, a step after a save changes the level again.
+        Engine.Press(Keys.LeftControl, Keys.Z);
+        Assert.True(Engine.Get(() => editor.unsaved));
+        Engine.Do(() => editor.SaveProject(name));
+        Engine.Frames(2);
+        Engine.Press(Keys.LeftControl, Keys.Y);
+        Assert.True(Engine.Get(() => editor.unsaved));
         // Closing with unsaved changes is refused (the editor asks first); the game goes on.
         Engine.Do(() => editor.AddTile(Tile(editor, 16, 0)));
         Engine.Do(() => Platform_Engine.closing = true);
@@ -246,6 +253,12 @@ public class WindowTests
         Engine.Frames(2);
         Assert.Equal(Engine.Get(() => Graphics.monitorResolution.x), Engine.Get(() => Platform_GraphicsXNA.device.PresentationParameters.BackBufferWidth));
         Assert.True(Engine.Get(() => game.Window.IsBorderless));
+        // The game's 256x176 picture keeps its shape on the desktop, between bars.
+        var quad = (Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[])typeof(Platform_GraphicsXNA)
+            .GetField("_screenRenderVertexBuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Point monitor = Engine.Get(() => Graphics.monitorResolution);
+        Assert.Equal(176f / 256f, (quad[3].Position.Y - quad[0].Position.Y) / (quad[3].Position.X - quad[0].Position.X), 2);
+        Assert.Equal(monitor.x + monitor.y, (int)(quad[0].Position.X + quad[0].Position.Y + quad[3].Position.X + quad[3].Position.Y));
         Engine.Press(Keys.F4);
         Engine.Frames(2);
         Assert.Equal(windowed, Engine.Get(() => Platform_GraphicsXNA.device.PresentationParameters.BackBufferWidth));

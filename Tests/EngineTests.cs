@@ -71,6 +71,13 @@ public class SaveFormatTests : IDisposable
     }
 
     [Fact]
+    public void FilesAreListedFromAnAbsoluteFolder()
+    {
+        System.IO.File.WriteAllText(_dir + "/a.png", "x");
+        Assert.EndsWith("/a.png", Assert.Single(Assets.GetFiles(_dir + "/", "*.*", true)));
+    }
+
+    [Fact]
     public void DataReadsFromTheStartWhileWritesGoToTheEnd()
     {
         Data d = new Data(false);
@@ -185,5 +192,115 @@ public class EngineTests
             Assert.Same(level.camera, Layer.Game.camera);
             Assert.Equal(256f, level.camera.width);
         });
+    }
+
+    [Fact]
+    public void TypeQueriesSeeOnlyThingsStillInTheLevel()
+    {
+        Level level = Engine.Load(Engine.Data(("Wall", 16, 16, null)));
+        Engine.Do(() =>
+        {
+            Type wall = level.all[0].GetType();
+            Assert.Contains(typeof(Thing), Code.GetBaseTypes(wall));
+            Assert.DoesNotContain(typeof(Thing), level.all[0].baseTypes);
+            Assert.Single(level[wall]);
+            // Added and removed again while the query's deferred window is open.
+            Thing added = (Thing)Code.CreateObject(wall);
+            level.Add(added);
+            level.Remove(added);
+            level.System_RefreshState();
+            Assert.Single(level[wall]);
+            added.sprite = null;
+            Assert.Null(added.sprite);
+        });
+    }
+
+    [Fact]
+    public void SpriteStringsCentreOnTheNamedEdgeAndCopiesKeepTheWholeSheet()
+    {
+        Engine.Do(() =>
+        {
+            Assert.Equal(new Vec2(0, 8), Sprite.Load("witch0:(16,16),c(l)").center);
+            Assert.Equal(new Vec2(16, 8), Sprite.Load("witch0:(16,16),c(r)").center);
+            Assert.Equal(new Vec2(8, 0), Sprite.Load("witch0:(16,16),c(t)").center);
+            Assert.Equal(new Vec2(8, 16), Sprite.Load("witch0:(16,16),c(b)").center);
+            Tex2D sheet = new Tex2D(32, 16);
+            sheet.wrap = true;
+            Sprite sprite = new Sprite(sheet, 16, 16);
+            Sprite copy = new Sprite(sprite);
+            sprite.frame = 1;
+            copy.frame = 1;
+            Assert.Same(sprite.frameTexture, copy.frameTexture);
+        });
+    }
+
+    [Fact]
+    public void AnActionIsIdleOnlyWhileNoneOfItsKeysIsHeld()
+    {
+        Engine.Do(() => Assert.True(Keyboard.main.Check("left", InputState.Idle)));
+        Engine.keyboard.pressed.Add((int)Keys.Left);
+        try
+        {
+            Engine.Do(() => Assert.False(Keyboard.main.Check("left", InputState.Idle)));
+        }
+        finally
+        {
+            Engine.keyboard.pressed.Clear();
+        }
+    }
+
+    [Fact]
+    public void ANestedLayerHandsBackTheEnclosingLayerAndItsRenderer()
+    {
+        Engine.Do(() =>
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            Layer outer = new Layer("outer", 0, new Camera(0, 0, 320, 200, -1, -1));
+            Layer inner = new Layer("inner", 0, new Camera(0, 0, 64, 64, -1, -1), new RenderTex2D(64, 64));
+            typeof(Layer).GetMethod("System_BeginRendering", flags).Invoke(outer, null);
+            typeof(Layer).GetMethod("System_BeginRendering", flags).Invoke(inner, null);
+            typeof(Layer).GetMethod("System_EndRendering", flags).Invoke(inner, null);
+            Assert.Same(outer, Layer.Current);
+            Assert.Same(typeof(Layer).GetField("_renderer", flags).GetValue(outer), Graphics.renderer);
+            typeof(Layer).GetMethod("System_EndRendering", flags).Invoke(outer, null);
+            Assert.Null(Layer.Current);
+            Assert.Same(Graphics.defaultRenderer, Graphics.renderer);
+        });
+    }
+
+    [Fact]
+    public void StripsAdvanceTheirParentByTheirOwnSize()
+    {
+        Engine.Do(() =>
+        {
+            // No strip is open: the nested form opens nothing.
+            Draw.UIStartStrip(true);
+            Assert.Null(Draw.uistate);
+            Draw.UIStartStrip(new Vec2(10, 10), true);
+            Draw.UIStartStrip();
+            Draw.UIImage(new Sprite(new Tex2D(8, 8)));
+            // The tray runs from x 8 (2 px of padding) to 22, past the image and its gaps.
+            Assert.Equal(new Vec2(22, 20), Draw.UIEndStrip(new Sprite("engine/editor/tray", 0, 0)));
+            Assert.Equal(10 + 14 + 2, Draw.uistate.position.x);
+            Draw.UIEndStrip();
+            // A button given a width is that wide, whatever its text.
+            Draw.uiLocked = false;
+            Mouse.position = new Vec2(60, 15);
+            Assert.Equal(Draw.UIButtonState.Hover, Draw.UIButton("a", Style.currentStyle.button, Style.currentStyle.buttonPressed, 10, 10, 0, 100, 20));
+        });
+    }
+
+    [Fact]
+    public void TalkTypesEachNewDialogueFromItsStartAndClosesWhenItsStackEmpties()
+    {
+        var progress = typeof(Talk).GetField("_progress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        Engine.Do(() => Talk.Show("Hello there"));
+        Engine.Frames(150);
+        Assert.True(Engine.Get(() => (int)progress.GetValue(null)) >= 11);
+        Engine.Do(() => Talk.Show("Second"));
+        Assert.Equal(0, Engine.Get(() => (int)progress.GetValue(null)));
+        Engine.Do(() => ((System.Collections.Generic.Stack<Talk>)typeof(Talk).GetField("_dialogues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear());
+        Engine.Frames(60);
+        Assert.Null(Engine.Get(() => Talk.current));
     }
 }

@@ -121,6 +121,28 @@ public class MusicEditorTests
     }
 
     [Fact]
+    public void ALayerWithNoNoteListYetIsPassedOverInEditingAndPlayback()
+    {
+        MusicEditor editor = Engine.Open<MusicEditor>();
+        Engine.Do(() => { editor._layers.Add("2"); editor._selectedLayer = 1; Mouse.position = new Vec2(150, 80); });
+        try
+        {
+            Engine.Frames(2);
+            Engine.Do(() =>
+            {
+                NotesViewport notes = Private<NotesViewport>(editor, "_notesWindow");
+                typeof(NotesViewport).GetField("_playing", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(notes, true);
+                notes.ProcessSample();
+                typeof(NotesViewport).GetField("_playing", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(notes, false);
+            });
+        }
+        finally
+        {
+            Engine.Do(() => { editor._layers.Remove("2"); editor._selectedLayer = 0; });
+        }
+    }
+
+    [Fact]
     public void ASavedSongLoadsBackWithTheSameNotes()
     {
         MusicEditor editor = Engine.Open<MusicEditor>();

@@ -7,6 +7,16 @@ using XNA = Microsoft.Xna.Framework;
 
 public class PlatformValueTests
 {
+    private readonly int _seed = 3;
+
+    [Fact]
+    public void AReadonlyFieldGetsAGetterAndNoSetter()
+    {
+        AccessorInfo seed = Platform_Code.GetAccessorInfo(typeof(PlatformValueTests), "_seed");
+        Assert.Equal(3, seed.getAccessor(this));
+        Assert.Null(seed.setAccessor);
+    }
+
     [Fact]
     public void ColorsReachXnaWithTheirChannels()
     {

@@ -149,7 +149,8 @@ public class Pane : DataChunk
                 Vec3 scale = default(Vec3);
                 Quaternion rot = default(Quaternion);
                 transformMatrix.Decompose(out pos, out rot, out scale);
-                _camera.position = Math.Snap(new Vec2(pos.x, pos.y), 1, 1);
+                Math.Snap(new Vec2(scale.x, scale.y), 1, 1);
+                _camera.position = new Vec2(scale.x, scale.y);
             }
 
             if (Keyboard.Down(Keys.Space))
