@@ -37,6 +37,71 @@ public class LevelEditorTests
         Assert.Single(Engine.Get(() => editor.tiles));
     }
 
+    /// <summary>
+    /// Puts the pointer over a world point of the viewport.
+    /// </summary>
+    private static void PointAt(DuckGame.ZoomingViewport pView, Vec2 pWorld)
+    {
+        Engine.Do(() => Mouse.positionScreen = pView.camera.transformWorldVector(pWorld) + pView.viewPosition.toVec2() * 4);
+    }
+
+    /// <summary>
+    /// Presses the left button at the first point, drags through the others a frame each and
+    /// lets go at the last, with the keys held throughout.
+    /// </summary>
+    private static void Drag(DuckGame.ZoomingViewport pView, Keys[] pKeys, params Vec2[] pPath)
+    {
+        foreach (Keys k in pKeys)
+            Engine.keyboard.pressed.Add((int)k);
+        PointAt(pView, pPath[0]);
+        Engine.Click(InputState.Pressed);
+        Engine.mouse.left = InputState.Down;
+        foreach (Vec2 p in pPath.Skip(1))
+        {
+            PointAt(pView, p);
+            Engine.Frames(1);
+        }
+        Engine.Click(InputState.Released);
+        Engine.keyboard.pressed.Clear();
+        Engine.Frames(1);
+    }
+
+    [Fact]
+    public void ABoxDragSelectsWhatItCoversAndShiftKeepsOnlyTheEarlierSelection()
+    {
+        LevelEditor editor = Engine.Open<LevelEditor>();
+        LevelViewport view = Engine.Get(() => editor._levelWindow);
+        Vec2 c = Engine.Get(() => Math.Snap(view.camera.center, 16, 16));
+        PlacedTile[] tiles = Engine.Get(() => new[] { Tile(editor, c.x, 0), Tile(editor, c.x + 32, 1), Tile(editor, c.x + 64, 2) });
+        Engine.Do(() =>
+        {
+            foreach (PlacedTile t in tiles)
+            {
+                t.position.y = c.y;
+                editor.AddTile(t);
+            }
+            editor.selectedTool = LevelEditor.SelectionTool;
+        });
+        Engine.Frames(1);
+        Drag(view, new Keys[0], c + new Vec2(-4, -4), c + new Vec2(8, 8));
+        // With Shift the box first reaches the third tile, then shrinks back to the second.
+        Drag(view, new[] { Keys.LeftShift }, c + new Vec2(28, -4), c + new Vec2(72, 8), c + new Vec2(40, 8));
+        var selection = (System.Collections.Generic.List<object>)typeof(LevelViewport).GetField("_selection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+        Assert.Equal(new[] { c.x, c.x + 32 }, Engine.Get(() => selection.Cast<PlacedTile>().Select(t => t.position.x).OrderBy(x => x).ToArray()));
+    }
+
+    [Fact]
+    public void DraggingOverTheTileSheetSelectsEachCellOnce()
+    {
+        LevelEditor editor = Engine.Open<LevelEditor>();
+        DuckGame.TileViewport sheet = Engine.Get(() => editor._tileWindow);
+        // 6x4 cells on the 16 px wide sheet: two columns, a strip of 4 px left over.
+        Engine.Do(() => { editor.level.info.tileGridSizes.Add("6x4"); editor._selectedTileGrid = 1; });
+        Engine.Frames(1);
+        Drag(sheet, new Keys[0], new Vec2(1, 1), new Vec2(15, 15), new Vec2(15, 15));
+        Assert.Equal(Enumerable.Range(0, 8), Engine.Get(() => sheet._selectedTiles.OrderBy(i => i).ToArray()));
+    }
+
     [Fact]
     public void SavedTilesAreReadBackByTheTileContainer()
     {
