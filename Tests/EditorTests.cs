@@ -103,6 +103,38 @@ public class LevelEditorTests
     }
 
     [Fact]
+    public void AFolderOpenedFarDownALongListingShowsItsFirstRow()
+    {
+        string art = System.IO.Path.Combine(System.AppContext.BaseDirectory, "../../assets");
+        for (int i = 0; i < 40; i++)
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(art, "browse" + i.ToString("00")));
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        var offset = typeof(Draw).GetField("_fileBrowserScrollOffset", flags);
+        var subfolder = typeof(Draw).GetField("_fileBrowserSubfolder", flags);
+        try
+        {
+            LevelEditor editor = Engine.Open<LevelEditor>();
+            Engine.Do(() => editor.OpenProject());
+            Engine.Frames(1);
+            // Scrolled so that browse20 is the third row shown; the browser is 180x160 and centred.
+            int row = Engine.Get(() => Assets.GetDirectories(Assets.artPath, true).ToList().FindIndex(d => d.EndsWith("browse20")));
+            Engine.Do(() =>
+            {
+                offset.SetValue(null, row - 2);
+                Mouse.position = new Vec2(Layer.UI.width / 2 - 80, Layer.UI.height / 2 - 80 + 13 + 2 * (Style.currentStyle.text.font.characterHeight + 1));
+            });
+            Engine.Click(InputState.Pressed, InputState.Released);
+            Assert.Equal("browse20/", Engine.Get(() => subfolder.GetValue(null)));
+            Assert.Equal(0, Engine.Get(() => offset.GetValue(null)));
+        }
+        finally
+        {
+            Engine.Do(() => { subfolder.SetValue(null, ""); offset.SetValue(null, 0); });
+            System.IO.Directory.Delete(art, true);
+        }
+    }
+
+    [Fact]
     public void SavedTilesAreReadBackByTheTileContainer()
     {
         LevelEditor editor = Engine.Open<LevelEditor>();

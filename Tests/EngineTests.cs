@@ -291,6 +291,25 @@ public class EngineTests
     }
 
     [Fact]
+    public void ATiledDrawInAStripIsPlacedByTheStripLikeAPlainDraw()
+    {
+        Engine.Do(() =>
+        {
+            Renderer renderer = Graphics.defaultRenderer;
+            var items = ((Platform_Renderer)typeof(Renderer).GetField("_base", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(renderer)).batchItemList;
+            Sprite tile = new Sprite(new Tex2D(8, 8));
+            renderer.Begin();
+            Draw.UIStartStrip(new Vec2(10, 20), true);
+            Draw.Sprite(tile, Vec2.Zero);
+            Draw.Repeating(tile, Vec2.Zero, new Vec2(16, 8), Color.White, 0, Vec2.Zero, 0);
+            Draw.UIEndStrip();
+            Assert.Equal(items[items.Count - 2].vertexTL.Position, items[items.Count - 1].vertexTL.Position);
+            Assert.Equal(items[items.Count - 2].depth, items[items.Count - 1].depth);
+            renderer.End();
+        });
+    }
+
+    [Fact]
     public void TalkTypesEachNewDialogueFromItsStartAndClosesWhenItsStackEmpties()
     {
         var progress = typeof(Talk).GetField("_progress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
