@@ -688,8 +688,9 @@ public class LevelEditor : EditorBase
                                 string value = member.GetValue(selectedThing).ToString();
                                 int selection = Draw.UIDropdown(names, names.IndexOf(value), cPos + new Vec2(c_x - 28, 1), new Vec2(26, 5), navigable: true);
                                 // Built from Enum.GetValues names; a current value missing from
-                                // that list gives index -1 to the dropdown.
-                                member.SetValue(selectedThing, Enum.Parse(memberType, names[selection]));
+                                // that list gives index -1 to the dropdown and is kept as it is.
+                                if (selection >= 0)
+                                    member.SetValue(selectedThing, Enum.Parse(memberType, names[selection]));
                                 drawName = false;
                             }
                             Style.currentStyle.text.font.scale = new Vec2(0.5f, 0.5f);
