@@ -64,6 +64,13 @@ public static class Draw
 
     public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, int pDepth)
     {
+        // The repeat counts are size over texture size, so each tile keeps its native pixel size.
+        // For example, 40 px over a 16 px frame repeats 2.5 times.
+        Repeating(pSprite, pPosition, pSize, pColor, pRotation, pOrigin, pSize.x / pSprite.frameTexture.width, pSize.y / pSprite.frameTexture.height, pDepth);
+    }
+
+    public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, float pRepeatX, float pRepeatY, int pDepth = 0)
+    {
         // The UI offset and depth are added as in Tex2D, so tiled parts line up with the corners.
         if (_applyOffset && Draw._oldRenderer == null && Draw.uistate != null)
         {
@@ -72,19 +79,6 @@ public static class Draw
         }
         // Wrapping is turned on for the texture itself so the repeat factors tile it, and it stays
         // on after this call.
-        pSprite.frameTexture.wrap = true;
-        // The repeat counts are size over texture size, so each tile keeps its native pixel size.
-        // For example, 40 px over a 16 px frame repeats 2.5 times.
-        Graphics.renderer.DrawRepeatingTexture(pPosition, pSize, pSprite.frameTexture, pColor, pRotation, pOrigin, pDepth, shader, pSize.x / pSprite.frameTexture.width, pSize.y / pSprite.frameTexture.height);
-    }
-
-    public static void Repeating(Sprite pSprite, Vec2 pPosition, Vec2 pSize, Color pColor, float pRotation, Vec2 pOrigin, float pRepeatX, float pRepeatY, int pDepth = 0)
-    {
-        if (_applyOffset && Draw._oldRenderer == null && Draw.uistate != null)
-        {
-            pPosition += Draw.uistate.drawOffset;
-            pDepth += Draw.uistate.depth + 1;
-        }
         pSprite.frameTexture.wrap = true;
         Graphics.renderer.DrawRepeatingTexture(pPosition, pSize, pSprite.frameTexture, pColor, pRotation, pOrigin, pDepth, shader, pRepeatX, pRepeatY);
     }
