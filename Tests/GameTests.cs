@@ -51,7 +51,7 @@ public class GameTests
         Assert.Equal(32f, Engine.Get(() => p.x));
         Assert.True((bool)Engine.Get(() => victim.GetType().GetProperty("rescued").GetValue(victim)));
         Assert.Equal(new[] { "crab" }, Engine.Get(() => Global.collectList.ToArray()));
-        Assert.Equal(3, Engine.Field(p, "bCount"));
+        Assert.Equal(3, Engine.Field(p, "balloonCount"));
     }
 
     [Fact]

@@ -40,7 +40,7 @@ public class Player : Thing
     /// <summary>
     /// Each rescue uses one balloon, so four victims at most; at zero she leaves on her own.
     /// </summary>
-    public int bCount = 4;
+    public int balloonCount = 4;
 
     public int readyCount = 60;
 
@@ -52,7 +52,7 @@ public class Player : Thing
 
     public int wallPush = 5;
 
-    private Keys shoot;
+    private Keys takeOff;
 
     private Keys pushUp;
 
@@ -65,8 +65,8 @@ public class Player : Thing
     public override void Initialize()
     {
 
-        // Escape, not a shooting key, triggers the voluntary take-off.
-        this.shoot = Keys.Escape;
+        // Escape triggers the voluntary take-off.
+        this.takeOff = Keys.Escape;
         this.pushUp = Keys.Up;
         this.pushDown = Keys.Down;
         this.pushLeft = Keys.Left;
@@ -190,7 +190,7 @@ public class Player : Thing
                     // A move is a step into the tile followed by pushing back out against the
                     // blocker, so a bump costs no distance.
                     this.left = wall.right;
-                    this.level.camera.x += (float)this.wallPush;
+                    this.level.camera.x += this.wallPush;
                     this.cameraSpeed = 0f;
                     this.sprite.animationFrame = 0;
                     this.sprite.SetAnimation("stun");
@@ -202,7 +202,7 @@ public class Player : Thing
                     this.left = victim.right;
                     // Bumping an unrescued victim rescues them without her entering the tile;
                     // rescued victims still block.
-                    if (!victim.rescued && this.bCount > 0)
+                    if (!victim.rescued && this.balloonCount > 0)
                     {
                         this.sprite.animationFrame = 0;
                         this.sprite.SetAnimation("help");
@@ -211,7 +211,7 @@ public class Player : Thing
                         victim.sprite.scaleX = 0.7f;
                         victim.sprite.scaleY = 1.4f;
                         Global.collectList.Add(victim.victimName);
-                        this.bCount--;
+                        this.balloonCount--;
                     }
                 }
             }
@@ -224,30 +224,30 @@ public class Player : Thing
                     this.sprite.y = -8f;
                     this.sprite.scaleY = 0.9f;
                     this.sprite.scaleX = 1.2f;
-                    Wall wall2 = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
-                    if (wall2 != null)
+                    Wall wall = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
+                    if (wall != null)
                     {
-                        this.right = wall2.left;
-                        this.level.camera.x -= (float)this.wallPush;
+                        this.right = wall.left;
+                        this.level.camera.x -= this.wallPush;
                         this.cameraSpeed = 0f;
                         this.sprite.animationFrame = 0;
                         this.sprite.SetAnimation("stun");
                     }
 
-                    Victim victim2 = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
-                    if (victim2 != null)
+                    Victim victim = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
+                    if (victim != null)
                     {
-                        this.right = victim2.left;
-                        if (!victim2.rescued && this.bCount > 0)
+                        this.right = victim.left;
+                        if (!victim.rescued && this.balloonCount > 0)
                         {
                             this.sprite.animationFrame = 0;
                             this.sprite.SetAnimation("help");
                             Global.rescueinprogress = true;
-                            victim2.rescued = true;
-                            victim2.sprite.scaleX = 0.7f;
-                            victim2.sprite.scaleY = 1.4f;
-                            Global.collectList.Add(victim2.victimName);
-                            this.bCount--;
+                            victim.rescued = true;
+                            victim.sprite.scaleX = 0.7f;
+                            victim.sprite.scaleY = 1.4f;
+                            Global.collectList.Add(victim.victimName);
+                            this.balloonCount--;
                         }
                     }
                 }
@@ -260,30 +260,30 @@ public class Player : Thing
                         this.sprite.y = -8f;
                         this.sprite.scaleY = 0.9f;
                         this.sprite.scaleX = 1.2f;
-                        Wall wall3 = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
-                        if (wall3 != null)
+                        Wall wall = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
+                        if (wall != null)
                         {
-                            this.top = wall3.bottom;
-                            this.level.camera.y += (float)this.wallPush;
+                            this.top = wall.bottom;
+                            this.level.camera.y += this.wallPush;
                             this.cameraSpeed = 0f;
                             this.sprite.animationFrame = 0;
                             this.sprite.SetAnimation("stun");
                         }
 
-                        Victim victim3 = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
-                        if (victim3 != null)
+                        Victim victim = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
+                        if (victim != null)
                         {
-                            this.top = victim3.bottom;
-                            if (!victim3.rescued && this.bCount > 0)
+                            this.top = victim.bottom;
+                            if (!victim.rescued && this.balloonCount > 0)
                             {
                                 this.sprite.animationFrame = 0;
                                 this.sprite.SetAnimation("help");
                                 Global.rescueinprogress = true;
-                                victim3.rescued = true;
-                                victim3.sprite.scaleX = 0.7f;
-                                victim3.sprite.scaleY = 1.4f;
-                                Global.collectList.Add(victim3.victimName);
-                                this.bCount--;
+                                victim.rescued = true;
+                                victim.sprite.scaleX = 0.7f;
+                                victim.sprite.scaleY = 1.4f;
+                                Global.collectList.Add(victim.victimName);
+                                this.balloonCount--;
                             }
                         }
                     }
@@ -295,11 +295,11 @@ public class Player : Thing
                             this.sprite.y = -8f;
                             this.sprite.scaleY = 0.9f;
                             this.sprite.scaleX = 1.2f;
-                            Wall wall4 = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
-                            if (wall4 != null)
+                            Wall wall = Level.CheckRect<Wall>(this.topLeft, this.bottomRight, null);
+                            if (wall != null)
                             {
-                                this.bottom = wall4.top;
-                                this.level.camera.y -= (float)this.wallPush;
+                                this.bottom = wall.top;
+                                this.level.camera.y -= this.wallPush;
                                 this.cameraSpeed = 0f;
                                 this.sprite.animationFrame = 0;
                                 this.sprite.SetAnimation("stun");
@@ -322,20 +322,20 @@ public class Player : Thing
                                 }
                             }
 
-                            Victim victim4 = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
-                            if (victim4 != null)
+                            Victim victim = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
+                            if (victim != null)
                             {
-                                this.bottom = victim4.top;
-                                if (!victim4.rescued && this.bCount > 0)
+                                this.bottom = victim.top;
+                                if (!victim.rescued && this.balloonCount > 0)
                                 {
                                     this.sprite.animationFrame = 0;
                                     this.sprite.SetAnimation("help");
                                     Global.rescueinprogress = true;
-                                    victim4.rescued = true;
-                                    victim4.sprite.scaleX = 0.7f;
-                                    victim4.sprite.scaleY = 1.4f;
-                                    Global.collectList.Add(victim4.victimName);
-                                    this.bCount--;
+                                    victim.rescued = true;
+                                    victim.sprite.scaleX = 0.7f;
+                                    victim.sprite.scaleY = 1.4f;
+                                    Global.collectList.Add(victim.victimName);
+                                    this.balloonCount--;
                                 }
                             }
                         }
@@ -346,17 +346,17 @@ public class Player : Thing
 
         // This catches a victim who walks onto her tile, since the step checks cover only her own
         // moves.
-        Victim victim5 = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
-        if (victim5 != null && !victim5.rescued && this.bCount > 0)
+        Victim walker = Level.CheckRect<Victim>(this.topLeft, this.bottomRight, null);
+        if (walker != null && !walker.rescued && this.balloonCount > 0)
         {
             this.sprite.animationFrame = 0;
             this.sprite.SetAnimation("help");
             Global.rescueinprogress = true;
-            victim5.rescued = true;
-            victim5.sprite.scaleX = 0.7f;
-            victim5.sprite.scaleY = 1.4f;
-            Global.collectList.Add(victim5.victimName);
-            this.bCount--;
+            walker.rescued = true;
+            walker.sprite.scaleX = 0.7f;
+            walker.sprite.scaleY = 1.4f;
+            Global.collectList.Add(walker.victimName);
+            this.balloonCount--;
         }
 
         if (this.heliJump)
@@ -419,12 +419,12 @@ public class Player : Thing
         if (!Global.rescueinprogress && !Global.inMenu)
         {
             // Using the last balloon ends the level automatically; Escape ends it early.
-            if (this.bCount <= 0 && !this.rescued)
+            if (this.balloonCount <= 0 && !this.rescued)
             {
                 Global.rescueinprogress = true;
                 this.rescued = true;
             }
-            else if (Keyboard.Pressed(this.shoot))
+            else if (Keyboard.Pressed(this.takeOff))
             {
                 this.sprite.scaleX = 1f;
                 this.sprite.scaleY = 1f;

@@ -110,15 +110,15 @@ internal class Victim : Thing, IEnemy
 
                         // Probes one 16-pixel tile ahead; a wall or another victim reverses
                         // direction for the next step instead of moving.
-                        Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2((float)(16 * this.dir), 0f), this.bottomRight + new Vec2((float)(16 * this.dir), 0f), null);
-                        Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2((float)(16 * this.dir), 0f), this.bottomRight + new Vec2((float)(16 * this.dir), 0f), null);
+                        Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2(16 * this.dir, 0f), this.bottomRight + new Vec2(16 * this.dir, 0f), null);
+                        Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2(16 * this.dir, 0f), this.bottomRight + new Vec2(16 * this.dir, 0f), null);
                         if (wall != null || victim != null)
                         {
                             this.dir *= -1;
                         }
                         else
                         {
-                            this.x += (float)(16 * this.dir);
+                            this.x += 16 * this.dir;
                         }
                     }
 
@@ -128,9 +128,9 @@ internal class Victim : Thing, IEnemy
                         // a fully boxed-in snake just spins in place.
                         if (this.dir == 1)
                         {
-                            Wall wall2 = Level.CheckRect<Wall>(this.topLeft + new Vec2(0f, -16f), this.bottomRight + new Vec2(0f, -16f), null);
-                            Victim victim2 = Level.CheckRect<Victim>(this.topLeft + new Vec2(0f, -16f), this.bottomRight + new Vec2(0f, -16f), null);
-                            if (wall2 != null || victim2 != null)
+                            Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2(0f, -16f), this.bottomRight + new Vec2(0f, -16f), null);
+                            Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2(0f, -16f), this.bottomRight + new Vec2(0f, -16f), null);
+                            if (wall != null || victim != null)
                             {
                                 this.dir = 2;
                                 this.sprite.flipH = true;
@@ -142,9 +142,9 @@ internal class Victim : Thing, IEnemy
                         }
                         else if (this.dir == 2)
                         {
-                            Wall wall3 = Level.CheckRect<Wall>(this.topLeft + new Vec2(16f, 0f), this.bottomRight + new Vec2(16f, 0f), null);
-                            Victim victim3 = Level.CheckRect<Victim>(this.topLeft + new Vec2(16f, 0f), this.bottomRight + new Vec2(16f, 0f), null);
-                            if (wall3 != null || victim3 != null)
+                            Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2(16f, 0f), this.bottomRight + new Vec2(16f, 0f), null);
+                            Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2(16f, 0f), this.bottomRight + new Vec2(16f, 0f), null);
+                            if (wall != null || victim != null)
                             {
                                 this.dir = 3;
                             }
@@ -155,9 +155,9 @@ internal class Victim : Thing, IEnemy
                         }
                         else if (this.dir == 3)
                         {
-                            Wall wall4 = Level.CheckRect<Wall>(this.topLeft + new Vec2(0f, 16f), this.bottomRight + new Vec2(0f, 16f), null);
-                            Victim victim4 = Level.CheckRect<Victim>(this.topLeft + new Vec2(0f, 16f), this.bottomRight + new Vec2(0f, 16f), null);
-                            if (wall4 != null || victim4 != null)
+                            Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2(0f, 16f), this.bottomRight + new Vec2(0f, 16f), null);
+                            Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2(0f, 16f), this.bottomRight + new Vec2(0f, 16f), null);
+                            if (wall != null || victim != null)
                             {
                                 this.dir = 4;
                                 this.sprite.flipH = false;
@@ -169,9 +169,9 @@ internal class Victim : Thing, IEnemy
                         }
                         else if (this.dir == 4)
                         {
-                            Wall wall5 = Level.CheckRect<Wall>(this.topLeft + new Vec2(-16f, 0f), this.bottomRight + new Vec2(-16f, 0f), null);
-                            Victim victim5 = Level.CheckRect<Victim>(this.topLeft + new Vec2(-16f, 0f), this.bottomRight + new Vec2(-16f, 0f), null);
-                            if (wall5 != null || victim5 != null)
+                            Wall wall = Level.CheckRect<Wall>(this.topLeft + new Vec2(-16f, 0f), this.bottomRight + new Vec2(-16f, 0f), null);
+                            Victim victim = Level.CheckRect<Victim>(this.topLeft + new Vec2(-16f, 0f), this.bottomRight + new Vec2(-16f, 0f), null);
+                            if (wall != null || victim != null)
                             {
                                 this.dir = 1;
                             }
