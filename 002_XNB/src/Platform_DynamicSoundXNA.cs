@@ -67,7 +67,6 @@ public class Platform_DynamicSoundXNA : Platform_DynamicSound
 			return;
 		}
 		
-		var count = dynamicInstance.PendingBufferCount;
 		// Waits until any other request in progress has finished, so requests never overlap.
 		while(gettingBuffer){ }
 		gettingBuffer = true; // prevent obscure crashes from spooling too many buffers

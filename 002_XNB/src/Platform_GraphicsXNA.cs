@@ -103,8 +103,7 @@ public class Platform_GraphicsXNA : Platform_Graphics
 				_game.Window.IsBorderless = true;
 				_graphics.SynchronizeWithVerticalRetrace = false;
 
-				// The position is saved so that line 240 can restore it when windowed mode
-				// returns.
+				// The position is saved so that leaving borderless mode can restore it.
 				_windowedFullscreenOriginalWindowPosition = new Point(_game.Window.Position.X, _game.Window.Position.Y);
 				_game.Window.Position = new XNA.Point(0, 0);
 				
@@ -125,19 +124,19 @@ public class Platform_GraphicsXNA : Platform_Graphics
 
 		// aspect is height over width of the logical resolution, the inverse of screenAspect
 		// below.
-		aspect = (float)resolution.size.y / (float)resolution.size.x;
-		float screenAspect = (float)resolution.size.x / (float)resolution.size.y;
+		aspect = (float)resolution.size.y / resolution.size.x;
+		float screenAspect = (float)resolution.size.x / resolution.size.y;
 
 		int viewportWidth = _graphics.PreferredBackBufferWidth;
 		// Fit to full width first. Example: 320×200 on 1920×1080 gives 1920 / 1.6 + 0.5 → 1200.
-		int viewportHeight = (int)((float)viewportWidth / screenAspect + 0.5f);
+		int viewportHeight = (int)(viewportWidth / screenAspect + 0.5f);
 
 		// If the height overflows, fit to full height instead and derive the width: 1080 × 1.6 →
 		// 1728, with bars at the sides.
 		if (viewportHeight > _graphics.PreferredBackBufferHeight)
 		{
 			viewportHeight = _graphics.PreferredBackBufferHeight;
-			viewportWidth = (int)((float)viewportHeight * screenAspect + 0.5f);
+			viewportWidth = (int)(viewportHeight * screenAspect + 0.5f);
 		}
 
 		Viewport viewport = new Viewport();

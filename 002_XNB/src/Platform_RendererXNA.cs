@@ -39,16 +39,16 @@ public class Platform_RendererXNA : Platform_Renderer
         Platform_GraphicsXNA.device.RasterizerState = _rasterizerState;
         Platform_GraphicsXNA.device.SamplerStates[0] = _samplerState;
 
-        Viewport vdPort = (Viewport)Platform_GraphicsXNA.device.Viewport;
+        Viewport viewport = (Viewport)Platform_GraphicsXNA.device.Viewport;
         // Top-left origin with y growing downward, matching pixel coordinates; the wide depth
         // range keeps sprite depths from being clipped.
-        Matrix.CreateOrthographicOffCenter(0, vdPort.width, vdPort.height, 0, 100000, -100000, out _projMatrix);
+        Matrix.CreateOrthographicOffCenter(0, viewport.width, viewport.height, 0, 100000, -100000, out _projMatrix);
 
         Matrix result;
 
         Matrix.Multiply(ref viewMatrix, ref _projMatrix, out result);
 
-        _matrixTransform.SetValue((Microsoft.Xna.Framework.Matrix)(Matrix.ToXNA(result)));
+        _matrixTransform.SetValue((Microsoft.Xna.Framework.Matrix)Matrix.ToXNA(result));
 
         (defaultSpriteShader.nativeObject as Effect).CurrentTechnique =
             (defaultSpriteShader.nativeObject as Effect).Techniques[0];
@@ -128,10 +128,9 @@ public class Platform_RendererXNA : Platform_Renderer
             return;
         }
 
-        // The vertex count; each quad is 4 vertices and 2 triangles, so 8 vertices draw 4
-        // triangles.
-        uint num = (uint)(end - start);
-        Platform_GraphicsXNA.device.DrawUserIndexedPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleList, _vertexArray, 0, (int)num, _triangleIndexArray, 0, (int)num / 4 * 2, 
+        // Each quad is 4 vertices and 2 triangles, so 8 vertices draw 4 triangles.
+        int vertexCount = end - start;
+        Platform_GraphicsXNA.device.DrawUserIndexedPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleList, _vertexArray, 0, vertexCount, _triangleIndexArray, 0, vertexCount / 4 * 2, 
             VertexPositionColorTexture.VertexDeclaration);
     }
 
@@ -139,31 +138,31 @@ public class Platform_RendererXNA : Platform_Renderer
     {
         // Grows only, never shrinks; the existing index prefix is reused since it does not depend
         // on the count.
-        int num = 6 * numBatchItems;
-        if (_triangleIndexArray != null && num <= _triangleIndexArray.Length)
+        int indexCount = 6 * numBatchItems;
+        if (_triangleIndexArray != null && indexCount <= _triangleIndexArray.Length)
         {
             return;
         }
 
-        short[] array = new short[6 * numBatchItems];
-        int num2 = 0;
+        short[] indices = new short[indexCount];
+        int firstNewItem = 0;
         if (_triangleIndexArray != null)
         {
-            _triangleIndexArray.CopyTo(array, 0);
-            num2 = _triangleIndexArray.Length / 6;
+            _triangleIndexArray.CopyTo(indices, 0);
+            firstNewItem = _triangleIndexArray.Length / 6;
         }
-        for (int i = num2; i < numBatchItems; i++)
+        for (int i = firstNewItem; i < numBatchItems; i++)
         {
             // Triangles (0,1,2) and (1,3,2) for the TL, TR, BL, BR layout, e.g. item 2 gives
             // 8,9,10,9,11,10. Short indices limit this to 32767 vertices.
-            array[i * 6] = (short)(i * 4);
-            array[i * 6 + 1] = (short)(i * 4 + 1);
-            array[i * 6 + 2] = (short)(i * 4 + 2);
-            array[i * 6 + 3] = (short)(i * 4 + 1);
-            array[i * 6 + 4] = (short)(i * 4 + 3);
-            array[i * 6 + 5] = (short)(i * 4 + 2);
+            indices[i * 6] = (short)(i * 4);
+            indices[i * 6 + 1] = (short)(i * 4 + 1);
+            indices[i * 6 + 2] = (short)(i * 4 + 2);
+            indices[i * 6 + 3] = (short)(i * 4 + 1);
+            indices[i * 6 + 4] = (short)(i * 4 + 3);
+            indices[i * 6 + 5] = (short)(i * 4 + 2);
         }
-        _triangleIndexArray = array;
+        _triangleIndexArray = indices;
         // The vertex array is reallocated without copying, so pending vertices are lost if this
         // grows mid-batch.
         _vertexArray = new VertexPositionColorTexture[4 * numBatchItems];

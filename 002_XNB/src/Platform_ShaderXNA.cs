@@ -55,7 +55,7 @@ public class Platform_ShaderXNA : Platform_Shader
             else if (val is float)
                 bind.binding.SetValue((float)val);
         }
-        foreach (Microsoft.Xna.Framework.Graphics.EffectPass pEffectPass in xnaEffect.CurrentTechnique.Passes)
-            pEffectPass.Apply();
+        foreach (EffectPass pass in xnaEffect.CurrentTechnique.Passes)
+            pass.Apply();
     }
 }

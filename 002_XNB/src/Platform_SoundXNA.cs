@@ -47,13 +47,12 @@ public class Platform_SoundXNA : Platform_Sound
 
     private static SoundEffectInstance GetSoundEffectInstance(object pNativeObject, float vol = 1f, float pitch = 0f, float pan = 0f, bool looped = false)
     {
-        float vol2 = Math.Min(1, Math.Max(0, vol));
-        SoundEffectInstance soundEffectInstance = (pNativeObject as SoundEffect).CreateInstance();
-        soundEffectInstance.Volume = vol2;
-        soundEffectInstance.Pitch = pitch;
-        soundEffectInstance.Pan = pan;
-        soundEffectInstance.IsLooped = looped;
-        return soundEffectInstance;
+        SoundEffectInstance instance = (pNativeObject as SoundEffect).CreateInstance();
+        instance.Volume = Math.Min(1, Math.Max(0, vol));
+        instance.Pitch = pitch;
+        instance.Pan = pan;
+        instance.IsLooped = looped;
+        return instance;
     }
 
     public override void Porting_Play(float pVolumeMultiplier)

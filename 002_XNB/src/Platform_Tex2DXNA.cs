@@ -7,7 +7,7 @@ public class Platform_Tex2DXNA : Platform_Tex2D
     protected Texture2D _base;
     public new static Platform_Tex2D Create(object pNativeObject, int pWidth = 0, int pHeight = 0)
     {
-        return (Platform_Tex2D)(new Platform_Tex2DXNA(pNativeObject, pWidth, pHeight));
+        return new Platform_Tex2DXNA(pNativeObject, pWidth, pHeight);
     }
 
     /// <summary>

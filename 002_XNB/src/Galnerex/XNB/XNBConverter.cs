@@ -8,7 +8,7 @@ namespace Galnerex.XNB
     {
         public static void Decompile(string fileName)
         {
-            using (XNBBinaryReader reader = new Galnerex.XNB.XNBBinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)))
+            using (XNBBinaryReader reader = new XNBBinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)))
             {
                 // Check magic byte
                 if (Encoding.ASCII.GetString(reader.ReadBytes(3)) != "XNB")
@@ -78,10 +78,10 @@ namespace Galnerex.XNB
                 writer.Write((byte)0x05); // XNA Game 4.0
                 writer.Write((byte)0x00); // Uncompressed
                 // Placeholder for the file size, patched once the body length is known.
-                writer.Write((int)-1); // i hate this
+                writer.Write(-1); // i hate this
                 writer.Write7BitEncodedInt(1);
                 writer.Write(XNBReaders.GetName(reader));
-                writer.Write((int)0); // Ignore version, 
+                writer.Write(0); // Ignore version, 
 
                 writer.Write7BitEncodedInt(0);
                 // Zero shared resources, then primary asset index 1, the first and only reader.
