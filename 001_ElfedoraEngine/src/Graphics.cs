@@ -101,13 +101,13 @@ public static class Graphics
 
         // Height over width; a 1920x1080 monitor gives 0.5625, which is not below 0.56 and is left
         // alone.
-        float aspectRatio = ((float)_base.monitorResolution.y / (float)_base.monitorResolution.x);
+        float aspectRatio = ((float)_base.monitorResolution.y / _base.monitorResolution.x);
         // Monitors wider than 16:9 have their stored height trimmed to a 16:9 height, e.g.
         // 2560x1080 becomes 2560x1440.
         if (aspectRatio < 0.56f)
         {
             aspectRatio = (9f / 16f);
-            _base.monitorResolution.y = (int)((float)_base.monitorResolution.x * aspectRatio);
+            _base.monitorResolution.y = (int)(_base.monitorResolution.x * aspectRatio);
         }
     }
 

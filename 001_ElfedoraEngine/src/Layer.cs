@@ -268,7 +268,7 @@ public class Layer
         }
         else
         {
-            Draw.Tex2D((Tex2D)_target, _targetOffset * ((float)Layer.Current.camera.width / (float)Graphics.screenCamera.width), null, Color.White, 0f, Vec2.Zero, _targetScale * ((float)Layer.Current.camera.width / (float)Graphics.screenCamera.width), pDepth);
+            Draw.Tex2D((Tex2D)_target, _targetOffset * (Layer.Current.camera.width / Graphics.screenCamera.width), null, Color.White, 0f, Vec2.Zero, _targetScale * (Layer.Current.camera.width / Graphics.screenCamera.width), pDepth);
         }
     }
 }

@@ -162,12 +162,12 @@ public class LevelViewport : LevelEditorViewport
 		base.BeginRendering();
 		// Level size in pixels, from cells times cell size. For example, 40x20 cells of 16x16 give
 		// 640x320.
-		Vec2 maxXMaxY = new Vec2((float)(this._editor.level.info.levelSize.x * this._editor.level.info.gridSize.x), (float)(this._editor.level.info.levelSize.y * this._editor.level.info.gridSize.y));
+		Vec2 maxXMaxY = new Vec2(this._editor.level.info.levelSize.x * this._editor.level.info.gridSize.x, this._editor.level.info.levelSize.y * this._editor.level.info.gridSize.y);
 		// Each grid sprite repeat covers two cells, so the repeat count is half the cell count on
 		// each axis.
-		Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", Vec2.Zero, maxXMaxY, Color.White, 0f, Vec2.Zero, maxXMaxY.x / (float)this._editor.level.info.gridSize.x / 2f, maxXMaxY.y / (float)this._editor.level.info.gridSize.y / 2f, -100000);
-		Draw.Rect(new Vec2(-1f, -1f), new Vec2((float)(this._editor.level.info.gridSize.x * this._editor.level.info.levelSize.x), (float)(this._editor.level.info.gridSize.y * this._editor.level.info.levelSize.y)), LevelEditor.GridGray, 1, false, 1f);
-		Vec2 snappedMouse = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+		Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", Vec2.Zero, maxXMaxY, Color.White, 0f, Vec2.Zero, maxXMaxY.x / this._editor.level.info.gridSize.x / 2f, maxXMaxY.y / this._editor.level.info.gridSize.y / 2f, -100000);
+		Draw.Rect(new Vec2(-1f, -1f), new Vec2(this._editor.level.info.gridSize.x * this._editor.level.info.levelSize.x, this._editor.level.info.gridSize.y * this._editor.level.info.levelSize.y), LevelEditor.GridGray, 1, false, 1f);
+		Vec2 snappedMouse = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 		// Each tile layer gets two depth slots: base depth for normal tiles and +2 for selected
 		// ones, so selected tiles draw above their own layer. The outline uses +1.
 		int layerDepth = -2;
@@ -183,8 +183,8 @@ public class LevelViewport : LevelEditorViewport
 					Vec2 drawPosition = tile.position;
 					if (selected && this._state == LevelViewport.LVState.MovingSelection)
 					{
-						Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
-						Vec2 snappedMouseMove = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+						Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
+						Vec2 snappedMouseMove = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 						// The move preview uses the snapped difference between the grab point and
 						// the mouse, so tiles jump in whole cells. For example, a grab at (20,5)
 						// and mouse at (52,5) on a 16 grid give a snapped offset of (16,0) -
@@ -193,13 +193,13 @@ public class LevelViewport : LevelEditorViewport
 					}
 					if (tile == this._hover && !Draw.uiFocused)
 					{
-						Draw.Rect(new Vec2(tile.position.x - 1f, tile.position.y - 1f), new Vec2(tile.position.x + (float)tile.grid.x, tile.position.y + (float)tile.grid.y), Color.White, 10, false, 1f);
+						Draw.Rect(new Vec2(tile.position.x - 1f, tile.position.y - 1f), new Vec2(tile.position.x + tile.grid.x, tile.position.y + tile.grid.y), Color.White, 10, false, 1f);
 					}
 					else if (tile == this._hover | selected)
 					{
-						Draw.Rect(new Vec2(drawPosition.x - 1f, drawPosition.y - 1f), new Vec2(drawPosition.x + (float)tile.grid.x, drawPosition.y + (float)tile.grid.y), Color.White, layerDepth + 1, false, 1f);
+						Draw.Rect(new Vec2(drawPosition.x - 1f, drawPosition.y - 1f), new Vec2(drawPosition.x + tile.grid.x, drawPosition.y + tile.grid.y), Color.White, layerDepth + 1, false, 1f);
 					}
-					Rectangle? source = new Rectangle((float)(tile.tileX * tile.grid.x), (float)(tile.tileY * tile.grid.y), (float)tile.grid.x, (float)tile.grid.y);
+					Rectangle? source = new Rectangle(tile.tileX * tile.grid.x, tile.tileY * tile.grid.y, tile.grid.x, tile.grid.y);
 					Color tint;
 					if (this._editor._selectedTab == 0 && layer.Key == this._editor._layers[this._editor._selectedLayer])
 					{
@@ -225,8 +225,8 @@ public class LevelViewport : LevelEditorViewport
 			bool selected = this._selection.Contains(thing);
 			if (selected && this._state == LevelViewport.LVState.MovingSelection)
 			{
-				Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
-				Vec2 snappedMouseMove = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+				Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
+				Vec2 snappedMouseMove = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 				Vec2 moveDelta = snappedOffset - snappedMouseMove;
 				drawPosition = drawPosition - moveDelta;
 			}
@@ -272,7 +272,7 @@ public class LevelViewport : LevelEditorViewport
 					}
 					else if (!this.selectedThing.isGridObject)
 					{
-						Vec2 snappedDrag = Math.Snap(this.mousePosition + this._thingDragOffset, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+						Vec2 snappedDrag = Math.Snap(this.mousePosition + this._thingDragOffset, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 						// Free-positioned things are centred in the snapped cell. Grid objects are
 						// anchored by their bottom-left corner one cell below the snapped
 						// top-left.
@@ -280,7 +280,7 @@ public class LevelViewport : LevelEditorViewport
 					}
 					else
 					{
-						this.selectedThing.bottomLeft = snappedMouse + new Vec2(0f, (float)this._editor.tileGridSize.y);
+						this.selectedThing.bottomLeft = snappedMouse + new Vec2(0f, this._editor.tileGridSize.y);
 					}
 				}
 			}
@@ -298,7 +298,7 @@ public class LevelViewport : LevelEditorViewport
 						}
 						else
 						{
-							this.selectedPlacementThing.bottomLeft = placePosition + new Vec2(0f, (float)this._editor.tileGridSize.y);
+							this.selectedPlacementThing.bottomLeft = placePosition + new Vec2(0f, this._editor.tileGridSize.y);
 							this.selectedPlacementThing.System_Do_EditorRender();
 						}
 					}
@@ -316,7 +316,7 @@ public class LevelViewport : LevelEditorViewport
 		{
 			if (this._editor._tileWindow._selectedTiles.Count <= 0)
 			{
-				Draw.Tex2D(this._editor.tileset.texture, snappedMouse, new Rectangle?(new Rectangle((float)(this._editor.selectedTileX * this._editor.tileGridSize.x), (float)(this._editor.selectedTileY * this._editor.tileGridSize.y), (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
+				Draw.Tex2D(this._editor.tileset.texture, snappedMouse, new Rectangle?(new Rectangle(this._editor.selectedTileX * this._editor.tileGridSize.x, this._editor.selectedTileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
 			}
 			else
 			{
@@ -326,8 +326,8 @@ public class LevelViewport : LevelEditorViewport
 				{
 					int tileX = this._editor._tileWindow.GetTileX(selectedTile);
 					int tileY = this._editor._tileWindow.GetTileY(selectedTile);
-					Vec2 offset = new Vec2((float)((tileX - firstTileX) * this._editor.tileGridSize.x), (float)((tileY - firstTileY) * this._editor.tileGridSize.y));
-					Draw.Tex2D(this._editor.tileset.texture, snappedMouse + offset, new Rectangle?(new Rectangle((float)(tileX * this._editor.tileGridSize.x), (float)(tileY * this._editor.tileGridSize.y), (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
+					Vec2 offset = new Vec2((tileX - firstTileX) * this._editor.tileGridSize.x, (tileY - firstTileY) * this._editor.tileGridSize.y);
+					Draw.Tex2D(this._editor.tileset.texture, snappedMouse + offset, new Rectangle?(new Rectangle(tileX * this._editor.tileGridSize.x, tileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
 				}
 			}
 		}
@@ -393,7 +393,7 @@ public class LevelViewport : LevelEditorViewport
 					{
 						// Hit test uses half-open bounds, so a mouse on a shared edge belongs to
 						// only one tile.
-						if (this.mousePosition.x < tile.position.x || this.mousePosition.x >= tile.position.x + (float)tile.grid.x || this.mousePosition.y < tile.position.y || this.mousePosition.y >= tile.position.y + (float)tile.grid.y)
+						if (this.mousePosition.x < tile.position.x || this.mousePosition.x >= tile.position.x + tile.grid.x || this.mousePosition.y < tile.position.y || this.mousePosition.y >= tile.position.y + tile.grid.y)
 						{
 							continue;
 						}
@@ -407,7 +407,7 @@ public class LevelViewport : LevelEditorViewport
 						hoveredTile = tile;
 						this._hover = hoveredTile;
 					}
-					Vec2 placePosition = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+					Vec2 placePosition = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 					if (!this._placing && !this._removing)
 					{
 						if (Mouse.left == InputState.Pressed)
@@ -485,7 +485,7 @@ public class LevelViewport : LevelEditorViewport
 							{
 								int tileX = this._editor._tileWindow.GetTileX(selectedTile);
 								int tileY = this._editor._tileWindow.GetTileY(selectedTile);
-								Vec2 offset = new Vec2((float)((tileX - firstTileX) * this._editor.tileGridSize.x), (float)((tileY - firstTileY) * this._editor.tileGridSize.y));
+								Vec2 offset = new Vec2((tileX - firstTileX) * this._editor.tileGridSize.x, (tileY - firstTileY) * this._editor.tileGridSize.y);
 								if (this._nonTransparentPlace && this._hover != null)
 								{
 									// Each stamped tile clears its own target cell, not just the
@@ -515,7 +515,7 @@ public class LevelViewport : LevelEditorViewport
 				{
 					this._hover = null;
 					this._hoverThing = null;
-					Vec2 snappedMouse = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+					Vec2 snappedMouse = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 					foreach (Thing thing in this._editor.placedThings.all)
 					{
 						bool hovered = false;
@@ -530,7 +530,7 @@ public class LevelViewport : LevelEditorViewport
 						}
 						else
 						{
-							hovered = Mouse.Check(thing.bottomLeft + new Vec2(0f, (float)(-this._editor.tileGridSize.y)), this._editor.tileGridSize.toVec2(), snappedMouse);
+							hovered = Mouse.Check(thing.bottomLeft + new Vec2(0f, -this._editor.tileGridSize.y), this._editor.tileGridSize.toVec2(), snappedMouse);
 						}
 						if (hovered && this._editor._selectedTab == 1 && this.inFocus)
 						{
@@ -579,7 +579,7 @@ public class LevelViewport : LevelEditorViewport
 									}
 									else
 									{
-										newThing.bottomLeft = placePosition + new Vec2(0f, (float)this._editor.tileGridSize.y);
+										newThing.bottomLeft = placePosition + new Vec2(0f, this._editor.tileGridSize.y);
 									}
 									this._editor.AddThing(newThing);
 								}
@@ -836,8 +836,8 @@ public class LevelViewport : LevelEditorViewport
 					{
 						foreach (object selected in this._selection)
 						{
-							Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
-							Vec2 snappedMouse = Math.Snap(this.mousePosition, (float)this._editor.tileGridSize.x, (float)this._editor.tileGridSize.y);
+							Vec2 snappedOffset = Math.Snap(this._selectionMoveOffset, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
+							Vec2 snappedMouse = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 							// The move is committed once, on release, with the same snapped delta
 							// as the preview. Each item records an undo and redo action, where
 							// undo adds the delta back.

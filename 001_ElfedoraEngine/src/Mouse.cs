@@ -56,7 +56,7 @@ public class Mouse : InputDevice
         {
             // Scales window pixels to UI camera units, e.g. x 640 in a 1280-wide window with a
             // 320-wide camera gives 160.
-            return _base.mousePos.x / (float)Graphics.width * Layer.UI.camera.width;
+            return _base.mousePos.x / Graphics.width * Layer.UI.camera.width;
         }
     }
 
@@ -64,7 +64,7 @@ public class Mouse : InputDevice
     {
         get
         {
-            return _base.mousePos.y / (float)Graphics.height * Layer.UI.camera.height;
+            return _base.mousePos.y / Graphics.height * Layer.UI.camera.height;
         }
     }
 

@@ -25,7 +25,7 @@ public class ObjectViewport : LevelEditorViewport
 			{
 				Tex2D preview = item.GetPreview();
 				Vec2 topLeft = position;
-				Vec2 bottomRight = position + new Vec2((float)(preview.w + 2), (float)(preview.h + 2));
+				Vec2 bottomRight = position + new Vec2(preview.w + 2, preview.h + 2);
 				if (item == this.selectedPlacementThing)
 				{
 					Draw.Rect(topLeft, bottomRight, Color.White, 1, false, 1f);
@@ -46,10 +46,10 @@ public class ObjectViewport : LevelEditorViewport
 				// Previews are laid out left to right with 3 pixels of spacing. A new row starts
 				// once the x position passes 100, so the last item on a row may extend past that
 				// width. The row height is the tallest preview on the row.
-				position.x = position.x + (float)(preview.width + 3);
+				position.x = position.x + (preview.width + 3);
 				if (preview.height > rowHeight)
 				{
-					rowHeight = (float)preview.height;
+					rowHeight = preview.height;
 				}
 				if (position.x > maxRowWidth)
 				{

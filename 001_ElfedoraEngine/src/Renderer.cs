@@ -135,7 +135,7 @@ public class Renderer
             pPosition.x, pPosition.y,
             -pOrigin.x, -pOrigin.y,
             pSize.x, pSize.y,
-            (float)Math.Sin(pRotation), (float)Math.Cos(pRotation),
+            Math.Sin(pRotation), Math.Cos(pRotation),
             pColor,
             new Vec2(0, 0), new Vec2(pRepeatX, pRepeatY));
     }
@@ -197,7 +197,7 @@ public class Renderer
             pDestinationRectangle.x, pDestinationRectangle.y,
             -pOrigin.x, -pOrigin.y,
             pDestinationRectangle.z, pDestinationRectangle.w,
-            (float)Math.Sin(pRotation), (float)Math.Cos(pRotation),
+            Math.Sin(pRotation), Math.Cos(pRotation),
             pColor,
             _texCoordTL,
             _texCoordBR);

@@ -156,7 +156,7 @@ public class Sprite : HasTransform
     {
 		// Rounds each half so the origin sits on a whole pixel. A 25-pixel-wide frame gets a
 		// centre x of 13.
-		center = new Vec2((float)Math.Round(width / 2f), (float)Math.Round(height / 2f));
+		center = new Vec2(Math.Round(width / 2f), Math.Round(height / 2f));
 	}
 	/// <summary>
 	/// Builds one flag per grid cell, row by row, set when any pixel in the cell has alpha below
@@ -172,27 +172,27 @@ public class Sprite : HasTransform
 		{
 			for (int j = 0; j < _texture.width / pGrid.x; j++)
 			{
-				bool flag = false;
+				bool transparent = false;
 				for (int k = 0; k < pGrid.y; k++)
 				{
 					for (int l = 0; l < pGrid.x; l++)
 					{
-						int num = j * pGrid.x + l;
-						int num2 = i * pGrid.y + k;
+						int pixelX = j * pGrid.x + l;
+						int pixelY = i * pGrid.y + k;
 						// Guards the pixel index; with whole-cell loop counts it never goes past
 						// the texture edge.
-						if (num < _texture.width && num2 < _texture.height && data[num + num2 * _texture.width].a != 255)
+						if (pixelX < _texture.width && pixelY < _texture.height && data[pixelX + pixelY * _texture.width].a != 255)
 						{
-							flag = true;
+							transparent = true;
 							break;
 						}
 					}
-					if (flag)
+					if (transparent)
 					{
 						break;
 					}
 				}
-				_transparencyMap.Add(flag);
+				_transparencyMap.Add(transparent);
 			}
 		}
 	}
@@ -389,10 +389,10 @@ public class Sprite : HasTransform
     /// </summary>
     public void System_UpdateSpriteBox()
     {
-		int num = _texture.width / w;
-		int num2 = _frame / num;
-		int num3 = _frame - num2 * num;
-		_spriteBox = new Rectangle((float)(num3 * w), (float)(num2 * h), (float)w, (float)h);
+		int columns = _texture.width / w;
+		int row = _frame / columns;
+		int column = _frame - row * columns;
+		_spriteBox = new Rectangle(column * w, row * h, w, h);
         _lastImageIndex = _frame;
     }
     public bool System_UpdateFrame(bool ignoreFlipFlop = false)
@@ -595,11 +595,11 @@ public class Sprite : HasTransform
                                 string center = contents[0].Trim().ToLowerInvariant().Replace("_", " ");
                                 if (center == "bl" || center == "bottom left" || center == "bottomleft")
                                 {
-                                    sprite.center = new Vec2(0, (float)sprite.height);
+                                    sprite.center = new Vec2(0, sprite.height);
                                 }
                                 else if (center == "br" || center == "bottom right" || center == "bottomright")
                                 {
-                                    sprite.center = new Vec2((float)sprite.width, (float)sprite.height);
+                                    sprite.center = new Vec2(sprite.width, sprite.height);
                                 }
                                 else if (center == "tl" || center == "top left" || center == "topleft")
                                 {
@@ -607,23 +607,23 @@ public class Sprite : HasTransform
                                 }
                                 else if (center == "tr" || center == "top right" || center == "topright")
                                 {
-                                    sprite.center = new Vec2((float)sprite.width, 0);
+                                    sprite.center = new Vec2(sprite.width, 0);
                                 }
                                 else if (center == "l" || center == "left")
                                 {
-                                    sprite.center = new Vec2(0, (float)(sprite.height / 2));
+                                    sprite.center = new Vec2(0, sprite.height / 2);
                                 }
                                 else if (center == "r" || center == "right")
                                 {
-                                    sprite.center = new Vec2((float)sprite.width, (float)(sprite.height / 2));
+                                    sprite.center = new Vec2(sprite.width, sprite.height / 2);
                                 }
                                 else if (center == "t" || center == "top")
                                 {
-                                    sprite.center = new Vec2((float)(sprite.width / 2), 0);
+                                    sprite.center = new Vec2(sprite.width / 2, 0);
                                 }
                                 else if (center == "b" || center == "bottom")
                                 {
-                                    sprite.center = new Vec2((float)(sprite.width / 2), (float)sprite.height);
+                                    sprite.center = new Vec2(sprite.width / 2, sprite.height);
                                 }
                                 else
                                 {
@@ -678,7 +678,7 @@ public class Sprite : HasTransform
                 // The centre is computed after parsing, so a scale given later in the string still
                 // applies to it. Integer halving puts the centre of a 25-pixel frame at 12 before
                 // scaling.
-                sprite.center = new Vec2((float)(sprite.width / 2), (float)(sprite.height / 2)) * sprite.scale;
+                sprite.center = new Vec2(sprite.width / 2, sprite.height / 2) * sprite.scale;
             }
             else
             {

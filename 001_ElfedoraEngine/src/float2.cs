@@ -118,9 +118,9 @@ public struct float2
     public static float2 operator /(float2 value1, float divider)
     {
         // Divides by multiplying with the reciprocal; a zero divider gives infinities or NaN.
-        float num = 1f / divider;
-        value1.x *= num;
-        value1.y *= num;
+        float reciprocal = 1f / divider;
+        value1.x *= reciprocal;
+        value1.y *= reciprocal;
         return value1;
     }
 

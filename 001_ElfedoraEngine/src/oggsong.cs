@@ -27,11 +27,11 @@ public class OggSong
 	/// </summary>
 	public static void CopyStream(Stream input, Stream output)
 	{
-		byte[] array = new byte[16384];
+		byte[] buffer = new byte[16384];
 		int count;
-		while ((count = input.Read(array, 0, array.Length)) > 0)
+		while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
 		{
-			output.Write(array, 0, count);
+			output.Write(buffer, 0, count);
 		}
 	}
 }

@@ -169,16 +169,16 @@ public class OPL : DynamicSound
 	public OPLNote NoteOn(int pKey)
 	{
 		// New notes start at amplitude 0.1 and rise toward 1 while sounding.
-		OPLNote oPLNote = new OPLNote
+		OPLNote note = new OPLNote
 		{
 			key = pKey
 		};
-		oPLNote.time = 0f;
-		oPLNote.releaseTime = 0f;
-		oPLNote.active = true;
-		oPLNote.amplitude = 0.1f;
-		this._keys.Add(oPLNote);
-		return oPLNote;
+		note.time = 0f;
+		note.releaseTime = 0f;
+		note.active = true;
+		note.amplitude = 0.1f;
+		this._keys.Add(note);
+		return note;
 	}
 
 	/// <summary>
@@ -213,131 +213,129 @@ public class OPL : DynamicSound
 
 	public override void OnSoundDataRequested()
 	{
-		float num = 0f;
+		float previousMix = 0f;
 		for (int i = 0; i < this.floatBuffer.Length / 2; i++)
 		{
 			this.sample += 1L;
 			this.floatBuffer[i * 2] = 0f;
 			this.floatBuffer[i * 2 + 1] = 0f;
-			float num2 = 0f;
+			float mix = 0f;
 			// Every third sample skips synthesis and ProcessSample and repeats the previous value.
 			// Envelope and playback time therefore advance on 2 of every 3 samples.
 			if (this.sample % 3L != 0L)
 			{
 				this._notes.ProcessSample();
-				int num3 = 0;
-				foreach (OPLNote current in this._keys)
+				foreach (OPLNote note in this._keys)
 				{
 					// A released note keeps sounding until its amplitude reaches zero. Then it is
 					// flagged finished.
-					if (current.active || current.amplitude > 0f)
+					if (note.active || note.amplitude > 0f)
 					{
-						float num4 = 0f;
-						float num5 = 0f;
-						float num6 = 0f;
+						float carrierLevel = 0f;
+						float modulatorDepth2 = 0f;
+						float modulatorDepth = 0f;
 						for (int j = 0; j < 3; j++)
 						{
-							float time = current.time;
-							float num7 = 0f;
-							OPLParameter oPLParameter = this.operators[j].parameters[0];
-							OPLParameter oPLParameter2 = this.operators[j].parameters[1];
-							OPLParameter oPLParameter3 = this.operators[j].parameters[2];
-							OPLParameter oPLParameter4 = this.operators[j].parameters[3];
+							float time = note.time;
+							float level = 0f;
+							OPLParameter attack = this.operators[j].parameters[0];
+							OPLParameter decay = this.operators[j].parameters[1];
+							OPLParameter sustain = this.operators[j].parameters[2];
+							OPLParameter release = this.operators[j].parameters[3];
 							// Attack length is value squared times maxTime. Attack 0.1 gives 0.01,
 							// which is 500 steps of 2E-05; an attack of 0 is at the level at once.
-							float num8 = oPLParameter.value * oPLParameter.value;
-							num7 = time >= num8 * oPLParameter.maxTime ? 1f : time / (num8 * oPLParameter.maxTime);
-							float num9 = time - num8 * oPLParameter.maxTime;
-							if (num9 > 0f)
+							float attackSquared = attack.value * attack.value;
+							level = time >= attackSquared * attack.maxTime ? 1f : time / (attackSquared * attack.maxTime);
+							float timeAfterAttack = time - attackSquared * attack.maxTime;
+							if (timeAfterAttack > 0f)
 							{
 								// Past the attack, the level falls toward Sustain in proportion to
 								// the time over the attack, and it is clamped so it never drops
 								// below Sustain. A decay of 0 is at Sustain at once.
-								num7 -= oPLParameter2.value > 0f ? num9 / (oPLParameter2.value * oPLParameter2.maxTime) * (num7 - oPLParameter3.value) : num7 - oPLParameter3.value;
-								if ((double)num7 < (double)oPLParameter3.value)
+								level -= decay.value > 0f ? timeAfterAttack / (decay.value * decay.maxTime) * (level - sustain.value) : level - sustain.value;
+								if (level < sustain.value)
 								{
-									num7 = oPLParameter3.value;
+									level = sustain.value;
 								}
 							}
-							if (!current.active)
+							if (!note.active)
 							{
 								// A release of 0 ends the note at once.
-								num7 *= oPLParameter4.value > 0f ? 1f - current.releaseTime / (oPLParameter4.value * oPLParameter4.maxTime) : 0f;
+								level *= release.value > 0f ? 1f - note.releaseTime / (release.value * release.maxTime) : 0f;
 							}
 							// Operator 0 sets the first modulation depth, operator 1 the second,
 							// and operator 2 the carrier output level.
 							if (j == 0)
 							{
-								num6 = num7 * this.operators[j].parameters[4].value;
+								modulatorDepth = level * this.operators[j].parameters[4].value;
 							}
 							if (j == 1)
 							{
-								num5 = num7 * this.operators[j].parameters[4].value;
+								modulatorDepth2 = level * this.operators[j].parameters[4].value;
 							}
 							if (j == 2)
 							{
-								num4 = num7 * this.operators[j].parameters[4].value;
+								carrierLevel = level * this.operators[j].parameters[4].value;
 							}
 						}
-						if (!current.active)
+						if (!note.active)
 						{
-							current.releaseTime += 2E-05f;
+							note.releaseTime += 2E-05f;
 						}
 						else
 						{
-							current.time += 2E-05f;
+							note.time += 2E-05f;
 						}
-						num3++;
-						int key = current.key;
-						double num10 = this.baseHertz * Math.Pow(this.semitoneRatio, (double)((float)key + current.pitchOffset));
-						current.carrierWave += num10 / this.sampleRate;
+						int key = note.key;
+						double carrierHertz = this.baseHertz * Math.Pow(this.semitoneRatio, key + note.pitchOffset);
+						note.carrierWave += carrierHertz / this.sampleRate;
 						// Modulators run 7 and 4 semitones above the carrier and share its pitch
 						// slide.
-						double num11 = this.baseHertz * Math.Pow(this.semitoneRatio, (double)((float)(key + 7) + current.pitchOffset));
-						current.modulatorWave += num11 / this.sampleRate;
-						double num12 = this.baseHertz * Math.Pow(this.semitoneRatio, (double)((float)(key + 4) + current.pitchOffset));
-						current.modulatorWave2 += num12 / this.sampleRate;
-						double num13 = Math.Sin(6.2831854820251465 * current.modulatorWave) * (double)(num6 * 4f);
-						double num14 = Math.Sin(6.2831854820251465 * current.modulatorWave + num13) * (double)(num5 * 4f);
-						double num15 = Math.Sin(6.2831854820251465 * current.carrierWave + num14) * 0.4000000059604645 * (double)num4 * (double)current.amplitude;
-						if (!current.active && num4 < 0.01f)
+						double modulatorHertz = this.baseHertz * Math.Pow(this.semitoneRatio, key + 7 + note.pitchOffset);
+						note.modulatorWave += modulatorHertz / this.sampleRate;
+						double modulatorHertz2 = this.baseHertz * Math.Pow(this.semitoneRatio, key + 4 + note.pitchOffset);
+						note.modulatorWave2 += modulatorHertz2 / this.sampleRate;
+						double modulator = Math.Sin(6.2831854820251465 * note.modulatorWave) * (modulatorDepth * 4f);
+						double modulator2 = Math.Sin(6.2831854820251465 * note.modulatorWave + modulator) * (modulatorDepth2 * 4f);
+						double carrier = Math.Sin(6.2831854820251465 * note.carrierWave + modulator2) * 0.4000000059604645 * carrierLevel * note.amplitude;
+						if (!note.active && carrierLevel < 0.01f)
 						{
-							current.amplitude = Lerp.Value(current.amplitude, 0f, 0.01f);
+							note.amplitude = Lerp.Value(note.amplitude, 0f, 0.01f);
 						}
 						else
 						{
-							current.amplitude = Lerp.Value(current.amplitude, 1f, 0.01f);
+							note.amplitude = Lerp.Value(note.amplitude, 1f, 0.01f);
 						}
-						num2 += (float)num15;
+						mix += (float)carrier;
 					}
 					else
 					{
-						current.finished = true;
+						note.finished = true;
 					}
 				}
 			}
 			else
 			{
-				num2 = num;
+				mix = previousMix;
 			}
-			num = num2;
-			this.floatBuffer[i * 2] += (float)num2;
+			previousMix = mix;
+			this.floatBuffer[i * 2] += mix;
 			// Tanh soft-limits the summed voices before filtering. The right channel copies the
 			// left, so the output is mono.
 			this.floatBuffer[i * 2] = Math.Tanh(this.floatBuffer[i * 2]);
 			this.floatBuffer[i * 2] = this.filter.Update(this.floatBuffer[i * 2]);
 			this.floatBuffer[i * 2 + 1] = this.floatBuffer[i * 2];
 		}
-		int num16 = this.floatBuffer.Length;
-		if (num16 > 0)
+		int sampleCount = this.floatBuffer.Length;
+		if (sampleCount > 0)
 		{
-			for (int k = 0; k < num16; k++)
+			for (int k = 0; k < sampleCount; k++)
 			{
 				// Clamped to the 16-bit range and written little-endian, low byte first. buffer
 				// must be twice the length of floatBuffer.
-				short num17 = (short)Math.Max(Math.Min(32767f * this.floatBuffer[k], 32767f), -32768f);
-				this.buffer[k * 2] = (byte)(num17 & 255);
-				this.buffer[k * 2 + 1] = (byte)(num17 >> 8 & 255);
+				short pcm = (short)Math.Max(Math.Min(32767f * this.floatBuffer[k], 32767f), -32768f);
+				this.buffer[k * 2] = (byte)(pcm & 255);
+				this.buffer[k * 2 + 1] = (byte)(pcm >> 8 & 255);
 			}
 			this.SubmitBuffer(this.buffer, -1, -1);
 		}

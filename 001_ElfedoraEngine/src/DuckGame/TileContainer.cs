@@ -11,21 +11,21 @@ namespace DuckGame {
             // because loaded tilesets are inserted before them.
             tilesetStrings = new System.Collections.Generic.List<string>() { "@LOAD" };
             tilesetSprites = new System.Collections.Generic.List<Sprite>() { (Sprite)"dungeontileset" };
-            Data property = pData.GetProperty<Data>("tiles");
+            Data tileData = pData.GetProperty<Data>("tiles");
             System.Collections.Generic.List<Sprite> spriteList = new System.Collections.Generic.List<Sprite>();
             // Stream layout: tileset count, tileset names, then layer count and for each layer its
             // name, tile count and tiles. Reads must keep this order.
-            int num1 = property.ReadInt();
-            for (int index = 0; index < num1; ++index) {
-                string str = property.ReadString();
+            int tilesetCount = tileData.ReadInt();
+            for (int index = 0; index < tilesetCount; ++index) {
+                string str = tileData.ReadString();
                 Sprite sprite = (Sprite)str;
                 spriteList.Add(sprite);
                 tilesetStrings.Insert(tilesetStrings.Count - 1, str);
                 tilesetSprites.Insert(tilesetSprites.Count - 1, sprite);
             }
-            int num2 = property.ReadInt();
-            for (int index = 0; index < num2; ++index) {
-                string layer = property.ReadString();
+            int layerCount = tileData.ReadInt();
+            for (int index = 0; index < layerCount; ++index) {
+                string layer = tileData.ReadString();
                 // A layer named more than once appends to the same list instead of replacing it.
                 if (!layers.Contains(layer))
                     layers.Add(layer);
@@ -34,9 +34,9 @@ namespace DuckGame {
                     placedTileList = new System.Collections.Generic.List<PlacedTile>();
                     tiles[layer] = placedTileList;
                 }
-                int num3 = property.ReadInt();
-                for (int index1 = 0; index1 < num3; ++index1) {
-                    PlacedTile placedTile = PlacedTile.Deserialize(property, this);
+                int tileCount = tileData.ReadInt();
+                for (int tileIndex = 0; tileIndex < tileCount; ++tileIndex) {
+                    PlacedTile placedTile = PlacedTile.Deserialize(tileData, this);
                     placedTileList.Add(placedTile);
                 }
             }

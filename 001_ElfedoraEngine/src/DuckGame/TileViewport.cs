@@ -34,18 +34,18 @@ namespace DuckGame {
         /// there are 4 columns, so tile 9 is column 1.
         /// </summary>
         public int GetTileX(int pTile) {
-            int num = tileset.width / _editor.tileGridSize.x;
+            int columns = tileset.width / _editor.tileGridSize.x;
             // A sheet narrower than one cell has no columns; returning 0 avoids a divide by zero.
-            if ( num == 0 )
+            if ( columns == 0 )
                 return 0;
-            return pTile % num;
+            return pTile % columns;
         }
 
         public int GetTileY(int pTile) {
-            int num = tileset.width / _editor.tileGridSize.x;
-            if (num == 0)
+            int columns = tileset.width / _editor.tileGridSize.x;
+            if (columns == 0)
                 return 0;
-            return pTile / num;
+            return pTile / columns;
         }
 
         public List<int> _selectedTiles = new List<int>();
@@ -88,7 +88,7 @@ namespace DuckGame {
             if (inFocus) {
                 // Cell corner under the mouse, pulled back one unit; the click math below adds
                 // that unit back before dividing.
-                Vec2 vec2 = Math.Snap(mousePosition, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y) + new Vec2(-1f, -1f);
+                Vec2 cellCorner = Math.Snap(mousePosition, _editor.tileGridSize.x, _editor.tileGridSize.y) + new Vec2(-1f, -1f);
                 if (_dragSelecting) {
                     _selectedTiles.Clear();
                     // Bounds start inverted so the first touched cell replaces both corners.
@@ -96,14 +96,14 @@ namespace DuckGame {
                     _tileSelectBR = new Vec2(-99999f, -99999f);
                     for (int tY = 0; tY < tileset.height / _editor.tileGridSize.y; ++tY) {
                         for (int tX = 0; tX < tileset.width / _editor.tileGridSize.x; ++tX) {
-                            Vec2 vec = new Vec2((float)(_editor.tileGridSize.x * tX), (float)(_editor.tileGridSize.y * tY));
-                            if (Collision.Rect(selectionRectangle, new Rectangle(vec.x, vec.y, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y))) {
+                            Vec2 cell = new Vec2(_editor.tileGridSize.x * tX, _editor.tileGridSize.y * tY);
+                            if (Collision.Rect(selectionRectangle, new Rectangle(cell.x, cell.y, _editor.tileGridSize.x, _editor.tileGridSize.y))) {
                                 // Same row-major index as GetTileX/GetTileY.
                                 _selectedTiles.Add(tY * (tileset.width / _editor.tileGridSize.x) + tX);
-                                if (vec.x < _tileSelectTL.x || vec.y < _tileSelectTL.y)
-                                    _tileSelectTL = vec;
-                                if (vec.x > _tileSelectBR.x || vec.y > _tileSelectBR.y)
-                                    _tileSelectBR = vec;
+                                if (cell.x < _tileSelectTL.x || cell.y < _tileSelectTL.y)
+                                    _tileSelectTL = cell;
+                                if (cell.x > _tileSelectBR.x || cell.y > _tileSelectBR.y)
+                                    _tileSelectBR = cell;
                             }
                         }
                     }
@@ -116,11 +116,11 @@ namespace DuckGame {
                     if (mousePosition.x > 0f && mousePosition.x < tileset.width && (mousePosition.y > 0f && mousePosition.y < tileset.height)) {
                         if (Mouse.left == InputState.Pressed) {
                             _selectedTiles.Clear();
-                            int num1 = (int)(((double)vec2.x + 1.0) / _editor.tileGridSize.x);
-                            int num2 = (int)(((double)vec2.y + 1.0) / _editor.tileGridSize.y);
+                            int column = (int)((cellCorner.x + 1.0) / _editor.tileGridSize.x);
+                            int row = (int)((cellCorner.y + 1.0) / _editor.tileGridSize.y);
                             // With a 64-wide sheet and 16-wide cells, a click in column 2, row 1
                             // gives 2 + 1 * 4 = 6.
-                            selectedTile = (int)((double)num1 + (double)num2 * (tileset.w / _editor.tileGridSize.x));
+                            selectedTile = column + row * (tileset.w / _editor.tileGridSize.x);
                             _selectionDrag = mousePosition;
                         }
                         // A drag must start with a click inside this viewport and exceed 3 units,
@@ -136,12 +136,12 @@ namespace DuckGame {
                     // sheet; the old position is kept to restore on release.
                     if (!_pickingTile && (Keyboard.Pressed(Keys.LeftAlt) || Keyboard.Pressed(Keys.RightAlt))) {
                         _oldMousePos = Mouse.position;
-                        float num1 = (float)((double)selectedTile % (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.x);
-                        float num2 = (float)(selectedTile / (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.y);
-                        Vec2 vec2_ = new Vec2(num1, num2);
+                        float tileX = selectedTile % (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.x;
+                        float tileY = selectedTile / (tileset.width / _editor.tileGridSize.x) * _editor.tileGridSize.y;
+                        Vec2 tilePosition = new Vec2(tileX, tileY);
                         // The 4f factor matches the screen scale used by mousePosition in
                         // ZoomingViewport; the half-cell offset centres the cursor in the tile.
-                        Mouse.positionScreen = camera.transformWorldVector(vec2_) + new Vec2((float)_viewPosition.x, (float)_viewPosition.y) * 4f + new Vec2((float)(_editor.tileGridSize.x / 2), (float)(_editor.tileGridSize.y / 2));
+                        Mouse.positionScreen = camera.transformWorldVector(tilePosition) + new Vec2(_viewPosition.x, _viewPosition.y) * 4f + new Vec2(_editor.tileGridSize.x / 2, _editor.tileGridSize.y / 2);
                         _pickingTile = true;
                     }
                     if (_pickingTile && !Keyboard.Down(Keys.LeftAlt) && !Keyboard.Down(Keys.RightAlt)) {
@@ -170,30 +170,30 @@ namespace DuckGame {
             Vec2 position = camera.position;
             // Snapping the grid origin to a two-cell period keeps the repeating grid texture
             // aligned with world cells while the camera moves.
-            position.x %= (float)(_editor.tileGridSize.x * 2);
-            position.y %= (float)(_editor.tileGridSize.y * 2);
-            Vec2 vec2_1 = camera.position - position;
-            Vec2 vec2_2 = new Vec2((float)(-(_editor.tileGridSize.x * 2)), (float)(-(_editor.tileGridSize.y * 2))) + vec2_1;
+            position.x %= _editor.tileGridSize.x * 2;
+            position.y %= _editor.tileGridSize.y * 2;
+            Vec2 gridOrigin = camera.position - position;
+            Vec2 gridStart = new Vec2(-(_editor.tileGridSize.x * 2), -(_editor.tileGridSize.y * 2)) + gridOrigin;
             // The grid covers 128 cells each way, starting two cells before the snapped origin.
-            Vec2 vec2_3 = new Vec2((float)(128 * _editor.tileGridSize.x), (float)(128 * _editor.tileGridSize.y));
-            Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", vec2_2, vec2_3, Color.White, 0f, Vec2.Zero, (float)((int)((double)vec2_3.x / (double)_editor.tileGridSize.x) / 2), (float)((int)((double)vec2_3.y / (double)_editor.tileGridSize.y) / 2));
+            Vec2 gridSize = new Vec2(128 * _editor.tileGridSize.x, 128 * _editor.tileGridSize.y);
+            Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", gridStart, gridSize, Color.White, 0f, Vec2.Zero, (int)(gridSize.x / _editor.tileGridSize.x) / 2, (int)(gridSize.y / _editor.tileGridSize.y) / 2);
             Draw.Sprite(tileset, Vec2.Zero);
             if (_dragSelecting) {
                 Draw.Rect(selectionRectangle.tl, selectionRectangle.br, Color.LightBlue * 0.4f, 5, true, 1f);
                 Draw.Rect(selectionRectangle.tl, selectionRectangle.br, Color.White, 5, false, 1f);
             }
             else if (inFocus && mousePosition.x > 0f && (mousePosition.x < tileset.width && mousePosition.y > 0f) && mousePosition.y < tileset.height) {
-                Vec2 vec2_4 = Math.Snap(mousePosition, (float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y);
-                Draw.Rect(vec2_4, vec2_4 + new Vec2((float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y), Color.White, 0, false, 1f);
+                Vec2 hoverCell = Math.Snap(mousePosition, _editor.tileGridSize.x, _editor.tileGridSize.y);
+                Draw.Rect(hoverCell, hoverCell + new Vec2(_editor.tileGridSize.x, _editor.tileGridSize.y), Color.White, 0, false, 1f);
             }
             // A multi-tile selection outlines its bounding cells; otherwise only the editor's
             // single selected tile is outlined.
             if (_selectedTiles.Count > 0)
-                Draw.Rect(_tileSelectTL, _tileSelectBR + new Vec2((float)_editor.tileGridSize.x, (float)_editor.tileGridSize.y), Color.White, 3, false, 1f);
+                Draw.Rect(_tileSelectTL, _tileSelectBR + new Vec2(_editor.tileGridSize.x, _editor.tileGridSize.y), Color.White, 3, false, 1f);
             else {
-                float num1 = (float)(_editor.selectedTileX * _editor.tileGridSize.x);
-                float num2 = (float)(_editor.selectedTileY * _editor.tileGridSize.y);
-                Draw.Rect(new Vec2(num1, num2), new Vec2(num1 + (float)_editor.tileGridSize.x, num2 + (float)_editor.tileGridSize.y), Color.White, 0, false, 1f);
+                float tileX = _editor.selectedTileX * _editor.tileGridSize.x;
+                float tileY = _editor.selectedTileY * _editor.tileGridSize.y;
+                Draw.Rect(new Vec2(tileX, tileY), new Vec2(tileX + _editor.tileGridSize.x, tileY + _editor.tileGridSize.y), Color.White, 0, false, 1f);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace DuckGame {
             }
         }
 
-        public ZoomingViewport( string pName, Point pPosition, Point pSize, float pScale, EditorBase pEditor ) : base( pName, -999999f, new Camera( 0.0f, 0.0f, pSize.x, pSize.y, -1f, -1f ), new RenderTex2D(pSize.x, pSize.y, true, false), (Vec2)pPosition.toVec2() * pScale) {
+        public ZoomingViewport( string pName, Point pPosition, Point pSize, float pScale, EditorBase pEditor ) : base( pName, -999999f, new Camera( 0.0f, 0.0f, pSize.x, pSize.y, -1f, -1f ), new RenderTex2D(pSize.x, pSize.y, true, false), pPosition.toVec2() * pScale) {
             _viewPosition = pPosition;
             _viewSize = pSize;
             _scale = pScale;
@@ -42,7 +42,7 @@ namespace DuckGame {
             get {
                 // Screen coordinates are 4x the view-position units, so the viewport offset is
                 // scaled before mapping into world space.
-                return camera.transformScreenVector(Mouse.positionScreen - new Vec2((float)_viewPosition.x, (float)_viewPosition.y) * 4f);
+                return camera.transformScreenVector(Mouse.positionScreen - new Vec2(_viewPosition.x, _viewPosition.y) * 4f);
             }
         }
 
@@ -72,10 +72,10 @@ namespace DuckGame {
                 if (Mouse.scroll != 0f || _fakeScroll) {
                     // Only the sign of the wheel counts, so each notch moves one zoom level no
                     // matter its size.
-                    int num1 = Math.Sign(scroll);
+                    int zoomStep = Math.Sign(scroll);
                     Vec2 mousePosition = this.mousePosition;
-                    Vec2 vector2 = new Vec2(camera.width, camera.height);
-                    _zoomLevel += num1;
+                    Vec2 oldSize = new Vec2(camera.width, camera.height);
+                    _zoomLevel += zoomStep;
                     // Zoom level is clamped to 1..4; level 1 shows 1/8 of the target size, level 4
                     // shows all of it.
                     if (_zoomLevel < 1)
@@ -101,14 +101,14 @@ namespace DuckGame {
                     Vec2 position = camera.position;
                     // Scales the camera position about the point under the mouse so that point
                     // stays fixed on screen while zooming.
-                    Matrix matrix = Matrix.CreateTranslation(new Vec3(position.x, position.y, 0.0f)) * Matrix.CreateTranslation(new Vec3(-mousePosition.x, -mousePosition.y, 0.0f)) * Matrix.CreateScale(camera.width / vector2.x, camera.height / vector2.y, 1f) * Matrix.CreateTranslation(new Vec3(mousePosition.x, mousePosition.y, 0.0f));
+                    Matrix matrix = Matrix.CreateTranslation(new Vec3(position.x, position.y, 0.0f)) * Matrix.CreateTranslation(new Vec3(-mousePosition.x, -mousePosition.y, 0.0f)) * Matrix.CreateScale(camera.width / oldSize.x, camera.height / oldSize.y, 1f) * Matrix.CreateTranslation(new Vec3(mousePosition.x, mousePosition.y, 0.0f));
                     Vec3 scale;
                     Quaternion rot;
                     Vec3 pos;
                     matrix.Decompose(out scale, out rot, out pos);
                     // Rounding to whole units keeps pixel art on exact pixel boundaries.
-                    Vec2 vec2 = Math.Snap(new Vec2(pos.x, pos.y), 1f, 1f);
-                    camera.position = new Vec2(vec2.x, vec2.y);
+                    Vec2 snapped = Math.Snap(new Vec2(pos.x, pos.y), 1f, 1f);
+                    camera.position = new Vec2(snapped.x, snapped.y);
                     if (_fakeScroll) {
                         if (this as LevelViewport != null)
                             camera.center = (_baseEditorType as LevelEditor).level.info.levelSize.toVec2() * (_baseEditorType as LevelEditor).level.info.gridSize.toVec2() * 0.5f;
@@ -124,15 +124,15 @@ namespace DuckGame {
                 if (Mouse.middle == InputState.Pressed || (_spacePan && Mouse.left == InputState.Pressed))
                     _panAnchor = Mouse.position;
                 if (Mouse.middle == InputState.Dragging || (_spacePan && Mouse.left == InputState.Dragging)) {
-                    Vec2 vec2 = Mouse.position - _panAnchor;
+                    Vec2 moved = Mouse.position - _panAnchor;
                     _panAnchor = Mouse.position;
                     // Pan speed scales with zoom: at level 2 (width = target/4) one mouse unit
                     // moves the camera one world unit.
-                    float num1 = camera.width / (target.width / 4);
-                    if (vec2.length > 0.00999999977648258)
+                    float panScale = camera.width / (target.width / 4);
+                    if (moved.length > 0.01f)
                         _didPan = true;
-                    camera.x -= vec2.x * num1;
-                    camera.y -= vec2.y * num1;
+                    camera.x -= moved.x * panScale;
+                    camera.y -= moved.y * panScale;
                     EditorBase.cursor = EditorCursor.HandGrab;
                     Draw.uiLocked = true;
                     // While panning, focus is dropped so tools in the viewport ignore the drag.

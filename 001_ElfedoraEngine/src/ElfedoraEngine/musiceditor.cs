@@ -100,7 +100,7 @@ namespace ElfedoraEngine
 
 		public override void Load(string pPath)
 		{
-			Load((DataChunk)File.Load<ElfSongData>(pPath));
+			Load(File.Load<ElfSongData>(pPath));
 		}
 
 		/// <summary>
@@ -187,19 +187,19 @@ namespace ElfedoraEngine
 				pLayer = _layers[_selectedLayer];
 			}
 			// Matches are gathered first because RemoveNote edits the list being enumerated.
-			List<Note> list = new List<Note>();
-			foreach (Note item in notes[pLayer])
+			List<Note> matches = new List<Note>();
+			foreach (Note note in notes[pLayer])
 			{
 				// Every note within 0.1 units of the position is removed, so duplicates there all
 				// go.
-				if ((item.position - pPosition).length < 0.1f)
+				if ((note.position - pPosition).length < 0.1f)
 				{
-					list.Add(item);
+					matches.Add(note);
 				}
 			}
-			foreach (Note item2 in list)
+			foreach (Note note in matches)
 			{
-				RemoveNote(item2, pLayer);
+				RemoveNote(note, pLayer);
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace ElfedoraEngine
 		{
 			// The last 4 frames are never picked. Example: value 0.5, range 0..1, 14 frames gives
 			// frame 5.
-			_knobSprite.frame = Math.Round(pParameter.value / (pParameter.max - pParameter.min) * (float)(_knobSprite.numFrames - 4));
+			_knobSprite.frame = Math.Round(pParameter.value / (pParameter.max - pParameter.min) * (_knobSprite.numFrames - 4));
 			Draw.Sprite(_knobSprite, pX, pY, pDepth);
 		}
 
@@ -268,11 +268,11 @@ namespace ElfedoraEngine
 		public void StopAllNotes()
 		{
 			_opl.NotesClear();
-			foreach (KeyValuePair<string, List<Note>> note in notes)
+			foreach (KeyValuePair<string, List<Note>> layer in notes)
 			{
-				foreach (Note item in note.Value)
+				foreach (Note note in layer.Value)
 				{
-					item.oplNote = null;
+					note.oplNote = null;
 				}
 			}
 		}
@@ -284,24 +284,24 @@ namespace ElfedoraEngine
 			{
 				pos += 5f;
 			}
-			// num is the note number for each play key. Only num >= 0 has a _keyBed entry to
+			// note is the note number for each play key. Only note >= 0 has a _keyBed entry to
 			// highlight.
-			int num = -12;
+			int note = -12;
 			foreach (Keys playKey in _playKeys)
 			{
 				if (Keyboard.Pressed(playKey))
 				{
-					_opl.NoteOn(num);
+					_opl.NoteOn(note);
 				}
 				else if (Keyboard.Released(playKey))
 				{
-					_opl.NoteOff(num);
+					_opl.NoteOff(note);
 				}
-				if (num >= 0 && Keyboard.Down(playKey))
+				if (note >= 0 && Keyboard.Down(playKey))
 				{
-					_keyBed[num].pressed = true;
+					_keyBed[note].pressed = true;
 				}
-				num++;
+				note++;
 			}
 			// File commands, as the editor has no buttons for them: Ctrl+S saves (Save As while
 			// the song has no name, or with Shift), Ctrl+O opens and Ctrl+N starts a new song.
@@ -322,32 +322,32 @@ namespace ElfedoraEngine
 		{
 			if (pLayer == Layer.UI)
 			{
-				Vec2 vec = new Vec2(_notesWindow.viewPosition.x, _notesWindow.viewPosition.y);
+				Vec2 notesPosition = new Vec2(_notesWindow.viewPosition.x, _notesWindow.viewPosition.y);
 				// The notes viewport target is drawn at quarter scale.
-				Draw.Tex2D(_notesWindow.target, vec, null, Color.White, 0f, Vec2.Zero, new Vec2(0.25f, 0.25f), 5, hFlip: false, vFlip: false);
+				Draw.Tex2D(_notesWindow.target, notesPosition, null, Color.White, 0f, Vec2.Zero, new Vec2(0.25f, 0.25f), 5, hFlip: false, vFlip: false);
 				Draw.UIBox("engine/musiceditor/songBorder", new Vec2(66f, 1f), new Vec2(318f, 154f));
 				_controlHover = false;
-				Vec2 pPosition = new Vec2(66f, 175f);
+				Vec2 keyPosition = new Vec2(66f, 175f);
 				_keys.frame = 0;
 				for (int i = 0; i < _keyBed.Count; i++)
 				{
 					_keys.frame = _keyBed[i].frame;
-					bool flag = false;
-					// Only a fresh click sets flag. A key held on the keyboard lights up without a
+					bool clicked = false;
+					// Only a fresh click sets clicked. A key held on the keyboard lights up without a
 					// second NoteOn, because Update already sent one.
 					if (Mouse.left == InputState.Pressed)
 					{
-						flag = true;
+						clicked = true;
 						if (_keyBed[i].frame == 3)
 						{
 							// The hit box is the top 10 px, inset 3 px on each side. The other
 							// keys only react below that strip.
-							if (Mouse.x > pPosition.x + 3f && Mouse.x < pPosition.x - 3f + _keys.width && Mouse.y > pPosition.y && Mouse.y < pPosition.y + 10f)
+							if (Mouse.x > keyPosition.x + 3f && Mouse.x < keyPosition.x - 3f + _keys.width && Mouse.y > keyPosition.y && Mouse.y < keyPosition.y + 10f)
 							{
 								_keyBed[i].pressed = true;
 							}
 						}
-						else if (Mouse.x > pPosition.x && Mouse.x < pPosition.x + _keys.width && Mouse.y > pPosition.y + 10f && Mouse.y < pPosition.y + _keys.height)
+						else if (Mouse.x > keyPosition.x && Mouse.x < keyPosition.x + _keys.width && Mouse.y > keyPosition.y + 10f && Mouse.y < keyPosition.y + _keys.height)
 						{
 							_keyBed[i].pressed = true;
 						}
@@ -356,22 +356,22 @@ namespace ElfedoraEngine
 					{
 						_keys.frame += 4;
 					}
-					Draw.Sprite(_keys, pPosition, (_keyBed[i].frame == 3) ? 0 : 1);
+					Draw.Sprite(_keys, keyPosition, (_keyBed[i].frame == 3) ? 0 : 1);
 					// Frame 3 keys advance 6 px, and a key before one advances 5 px, so the keys
 					// overlap. The rest overlap by 1 px.
 					if (_keyBed[i].frame == 3)
 					{
-						pPosition.x += 6f;
+						keyPosition.x += 6f;
 					}
 					else if (i < _keyBed.Count - 1 && _keyBed[i + 1].frame == 3)
 					{
-						pPosition.x += 5f;
+						keyPosition.x += 5f;
 					}
 					else
 					{
-						pPosition.x += _keys.width - 1;
+						keyPosition.x += _keys.width - 1;
 					}
-					if (flag && !_keyBed[i].previousPressed && _keyBed[i].pressed)
+					if (clicked && !_keyBed[i].previousPressed && _keyBed[i].pressed)
 					{
 						_opl.NoteOn(_keyBed.IndexOf(_keyBed[i]));
 					}
@@ -390,104 +390,104 @@ namespace ElfedoraEngine
 				_editorFont.Render("Mode", new Vec2(8f, 31f), new Color(87, 87, 87), 0, center: false);
 				// Only a grabbed Volume slider sets this, which pins the cursor to the slider.
 				_grabPositionScreen = Vec2.Zero;
-				Vec2 vec2 = new Vec2(5f, 56f);
+				Vec2 operatorPosition = new Vec2(5f, 56f);
 				for (int j = 0; j < _opl.operators.Count; j++)
 				{
-					Draw.UIBox("engine/musiceditor/innerBorder", vec2, vec2 + new Vec2(55f, 36f));
-					Draw.UIBox("engine/musiceditor/nameBorder", vec2 + new Vec2(0f, -3f), vec2 + new Vec2(10f, 6f));
-					_editorFont.Render((3 - j).ToString(), vec2 + new Vec2(3f, -1f), new Color(87, 87, 87), 0, center: false);
-					Vec2 vec3 = vec2 + new Vec2(10f, 1f);
-					Draw.UIBox("engine/musiceditor/whiteBoxBorder", vec3, vec3 + new Vec2(41f, 16f));
-					vec3 += new Vec2(1f, 1f);
-					Draw.UIBox("engine/musiceditor/whiteBox", vec3, vec3 + new Vec2(39f, 14f));
-					Vec2 vec4 = vec2 + new Vec2(2f, 17f);
-					vec3 += new Vec2(1f, 1f);
+					Draw.UIBox("engine/musiceditor/innerBorder", operatorPosition, operatorPosition + new Vec2(55f, 36f));
+					Draw.UIBox("engine/musiceditor/nameBorder", operatorPosition + new Vec2(0f, -3f), operatorPosition + new Vec2(10f, 6f));
+					_editorFont.Render((3 - j).ToString(), operatorPosition + new Vec2(3f, -1f), new Color(87, 87, 87), 0, center: false);
+					Vec2 envelopePosition = operatorPosition + new Vec2(10f, 1f);
+					Draw.UIBox("engine/musiceditor/whiteBoxBorder", envelopePosition, envelopePosition + new Vec2(41f, 16f));
+					envelopePosition += new Vec2(1f, 1f);
+					Draw.UIBox("engine/musiceditor/whiteBox", envelopePosition, envelopePosition + new Vec2(39f, 14f));
+					Vec2 knobPosition = operatorPosition + new Vec2(2f, 17f);
+					envelopePosition += new Vec2(1f, 1f);
 					// Carries the level reached by Attack or Sustain into the Release line.
-					float num = 0f;
+					float releaseLevel = 0f;
 					for (int k = 0; k < _opl.operators[j].parameters.Count; k++)
 					{
-						OPLParameter oPLParameter = _opl.operators[j].parameters[k];
-						if (oPLParameter.name == "Volume")
+						OPLParameter parameter = _opl.operators[j].parameters[k];
+						if (parameter.name == "Volume")
 						{
-							Vec2 vec5 = vec3 + new Vec2(2f, -2f);
-							float num2 = 26f;
-							if (_grab == null && Mouse.x > vec5.x && Mouse.x < vec5.x + 5f && Mouse.y > vec5.y && Mouse.y < vec5.y + num2)
+							Vec2 sliderPosition = envelopePosition + new Vec2(2f, -2f);
+							float sliderHeight = 26f;
+							if (_grab == null && Mouse.x > sliderPosition.x && Mouse.x < sliderPosition.x + 5f && Mouse.y > sliderPosition.y && Mouse.y < sliderPosition.y + sliderHeight)
 							{
 								_controlHover = true;
 								if (Mouse.left == InputState.Pressed)
 								{
-									_grab = oPLParameter;
+									_grab = parameter;
 									_mouseGrabPosition = Mouse.positionScreen;
 								}
 							}
 							// Value 1 is the top and 0 is 26 px lower. Example: 0.25 gives 19.5 px
 							// down.
-							vec5.y += (1f - oPLParameter.value) * num2;
-							if ((object)_grab == oPLParameter)
+							sliderPosition.y += (1f - parameter.value) * sliderHeight;
+							if (_grab == parameter)
 							{
-								_grabPositionScreen = vec5 + new Vec2(2f, 2f);
+								_grabPositionScreen = sliderPosition + new Vec2(2f, 2f);
 							}
-							Draw.Sprite(_sliderKnobSprite, vec5);
+							Draw.Sprite(_sliderKnobSprite, sliderPosition);
 						}
 						else
 						{
-							if (_grab == null && Mouse.x > vec4.x && Mouse.x < vec4.x + knobWidth && Mouse.y > vec4.y && Mouse.y < vec4.y + knobHeight)
+							if (_grab == null && Mouse.x > knobPosition.x && Mouse.x < knobPosition.x + knobWidth && Mouse.y > knobPosition.y && Mouse.y < knobPosition.y + knobHeight)
 							{
 								_controlHover = true;
 								if (Mouse.left == InputState.Pressed)
 								{
-									_grab = oPLParameter;
+									_grab = parameter;
 									_mouseGrabPosition = Mouse.positionScreen;
 								}
 							}
-							// Fixed indices depend on parameter order. 437 reads 0, 1 and 3 as
-							// attack, decay and release, and Decay reads Sustain at k+1.
-							float num3 = _opl.operators[j].parameters[4].value * 12f;
-							if (oPLParameter.name == "Attack")
+							// Fixed indices depend on parameter order: 4 is Volume, the Sustain line
+							// reads 0, 1 and 3 as attack, decay and release, and Decay reads Sustain
+							// at k+1.
+							float envelopeHeight = _opl.operators[j].parameters[4].value * 12f;
+							if (parameter.name == "Attack")
 							{
-								float num4 = oPLParameter.value * 10f;
-								float num5 = num3;
-								Draw.Line(vec3 + new Vec2(num4, 11f - num5), vec3 + new Vec2(num4, 12f), new Color(214, 214, 214));
-								Draw.Line(vec3 + new Vec2(0f, 12f), vec3 + new Vec2(num4, 12f - num5), new Color(87, 87, 87));
-								vec3.x += num4;
-								num = num5;
+								float attackWidth = parameter.value * 10f;
+								Draw.Line(envelopePosition + new Vec2(attackWidth, 11f - envelopeHeight), envelopePosition + new Vec2(attackWidth, 12f), new Color(214, 214, 214));
+								Draw.Line(envelopePosition + new Vec2(0f, 12f), envelopePosition + new Vec2(attackWidth, 12f - envelopeHeight), new Color(87, 87, 87));
+								envelopePosition.x += attackWidth;
+								releaseLevel = envelopeHeight;
 							}
-							else if (oPLParameter.name == "Decay")
+							else if (parameter.name == "Decay")
 							{
-								float num6 = oPLParameter.value * 9f;
-								float num7 = num3;
-								if (num7 < 0f)
+								float decayWidth = parameter.value * 9f;
+								float decayHeight = envelopeHeight;
+								if (decayHeight < 0f)
 								{
-									num7 = 0f;
+									decayHeight = 0f;
 								}
-								float num8 = _opl.operators[j].parameters[k + 1].value * num7;
-								Draw.Line(vec3 + new Vec2(num6, 11f - num8), vec3 + new Vec2(num6, 12f), new Color(214, 214, 214));
-								Draw.Line(vec3 + new Vec2(0f, 12f - num3), vec3 + new Vec2(num6, 12f - num8), new Color(87, 87, 87));
-								vec3.x += num6;
+								float sustainLevel = _opl.operators[j].parameters[k + 1].value * decayHeight;
+								Draw.Line(envelopePosition + new Vec2(decayWidth, 11f - sustainLevel), envelopePosition + new Vec2(decayWidth, 12f), new Color(214, 214, 214));
+								Draw.Line(envelopePosition + new Vec2(0f, 12f - envelopeHeight), envelopePosition + new Vec2(decayWidth, 12f - sustainLevel), new Color(87, 87, 87));
+								envelopePosition.x += decayWidth;
 							}
-							else if (oPLParameter.name == "Sustain")
+							else if (parameter.name == "Sustain")
 							{
 								// Sustain fills what is left of 37 px. Example: all 0.5 gives 37 -
 								// (5 + 4.5 + 8) = 19.5.
-								float num9 = 37f - (_opl.operators[j].parameters[0].value * 10f + _opl.operators[j].parameters[1].value * 9f + _opl.operators[j].parameters[3].value * 16f);
-								float num10 = oPLParameter.value * (num3 - 1f);
-								Draw.Line(vec3 + new Vec2(num9, 11f - num10), vec3 + new Vec2(num9, 12f), new Color(214, 214, 214));
-								Draw.Line(vec3 + new Vec2(0f, 11f - num10), vec3 + new Vec2(num9, 11f - num10), new Color(87, 87, 87));
-								vec3.x += num9;
-								num = num10;
+								float sustainWidth = 37f - (_opl.operators[j].parameters[0].value * 10f + _opl.operators[j].parameters[1].value * 9f + _opl.operators[j].parameters[3].value * 16f);
+								float sustainLevel = parameter.value * (envelopeHeight - 1f);
+								Draw.Line(envelopePosition + new Vec2(sustainWidth, 11f - sustainLevel), envelopePosition + new Vec2(sustainWidth, 12f), new Color(214, 214, 214));
+								Draw.Line(envelopePosition + new Vec2(0f, 11f - sustainLevel), envelopePosition + new Vec2(sustainWidth, 11f - sustainLevel), new Color(87, 87, 87));
+								envelopePosition.x += sustainWidth;
+								releaseLevel = sustainLevel;
 							}
-							else if (oPLParameter.name == "Release")
+							else if (parameter.name == "Release")
 							{
-								float num11 = oPLParameter.value * 16f;
-								Draw.Line(vec3 + new Vec2(0f, 11f - num), vec3 + new Vec2(num11, 12f), new Color(87, 87, 87));
-								vec3.x += num11;
+								float releaseWidth = parameter.value * 16f;
+								Draw.Line(envelopePosition + new Vec2(0f, 11f - releaseLevel), envelopePosition + new Vec2(releaseWidth, 12f), new Color(87, 87, 87));
+								envelopePosition.x += releaseWidth;
 							}
-							Knob(vec4, oPLParameter, 1);
-							_editorFont.Render(oPLParameter.name[0].ToString(), vec4 + new Vec2(3f, 11f), new Color(87, 87, 87), 0, center: false);
+							Knob(knobPosition, parameter, 1);
+							_editorFont.Render(parameter.name[0].ToString(), knobPosition + new Vec2(3f, 11f), new Color(87, 87, 87), 0, center: false);
 						}
-						vec4.x += 13f;
+						knobPosition.x += 13f;
 					}
-					vec2.y += 40f;
+					operatorPosition.y += 40f;
 				}
 				if (_grab != null)
 				{
