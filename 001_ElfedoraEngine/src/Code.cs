@@ -133,11 +133,11 @@ public static class Code
 					var vals = new Object[parameters.Length];
 					foreach (var parameter in parameters)
 					{
-						var pType = parameter.ParameterType;
+						var parameterType = parameter.ParameterType;
 						// Missing defaults report DBNull, so those fall back to zero/null for the
 						// parameter type; an explicit null default also falls through to
 						// GetDefaultValue.
-						vals[index] = ((parameter.DefaultValue != null) && (parameter.DefaultValue.GetType() != typeof(System.DBNull))) ? parameter.DefaultValue : GetDefaultValue(pType);
+						vals[index] = ((parameter.DefaultValue != null) && (parameter.DefaultValue.GetType() != typeof(System.DBNull))) ? parameter.DefaultValue : GetDefaultValue(parameterType);
 
 						++index;
 					}

@@ -235,30 +235,30 @@ public static class Draw
     {
         // Each endpoint is shifted half a pixel in the direction of travel so the stretched square
         // sits on pixel centres.
-        Vec2 zstartPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pStartPoint.x + 0.5f : pStartPoint.x - 0.5f,
+        Vec2 startPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pStartPoint.x + 0.5f : pStartPoint.x - 0.5f,
                                     pStartPoint.y <= pEndPoint.y ? pStartPoint.y + 0.5f : pStartPoint.y - 0.5f);
-        Vec2 zendPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pEndPoint.x + 0.5f : pEndPoint.x - 0.5f,
+        Vec2 endPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pEndPoint.x + 0.5f : pEndPoint.x - 0.5f,
                                   pStartPoint.y <= pEndPoint.y ? pEndPoint.y + 0.5f : pEndPoint.y - 0.5f);
-        var angle = (float)System.Math.Atan2(zendPoint.y - zstartPoint.y, zendPoint.x - zstartPoint.x);
+        var angle = (float)System.Math.Atan2(endPoint.y - startPoint.y, endPoint.x - startPoint.x);
         // The +1 covers both end pixels. From (0,0) to (3,0), the shifted points are 0.5 and 3.5,
         // and the length is 3+1=4, which covers pixels 0 through 3.
-        var length = (zstartPoint - zendPoint).length + 1;
-        Tex2DNoOriginScale(Graphics.blankWhiteSquare, zstartPoint, null, pColor, Math.RadToDeg(angle), new Vec2(0.5f, 0.5f), new Vec2(length, pThickness), pDepth);
+        var length = (startPoint - endPoint).length + 1;
+        Tex2DNoOriginScale(Graphics.blankWhiteSquare, startPoint, null, pColor, Math.RadToDeg(angle), new Vec2(0.5f, 0.5f), new Vec2(length, pThickness), pDepth);
     }
 
     public static void TexturedLine(Tex2D pTexture, Vec2 pStartPoint, Vec2 pEndPoint, Color pColor, float pThickness = 1, int pDepth = 0)
     {
-        Vec2 zstartPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pStartPoint.x + 0.5f : pStartPoint.x - 0.5f,
+        Vec2 startPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pStartPoint.x + 0.5f : pStartPoint.x - 0.5f,
                                     pStartPoint.y <= pEndPoint.y ? pStartPoint.y + 0.5f : pStartPoint.y - 0.5f);
-        Vec2 zendPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pEndPoint.x + 0.5f : pEndPoint.x - 0.5f,
+        Vec2 endPoint = new Vec2(pStartPoint.x <= pEndPoint.x ? pEndPoint.x + 0.5f : pEndPoint.x - 0.5f,
                                   pStartPoint.y <= pEndPoint.y ? pEndPoint.y + 0.5f : pEndPoint.y - 0.5f);
-        zstartPoint = pStartPoint;
-        zendPoint = pEndPoint;
-        var angle = (float)System.Math.Atan2(zendPoint.y - zstartPoint.y, zendPoint.x - zstartPoint.x);
-        var length = (zstartPoint - zendPoint).length + 1;
+        startPoint = pStartPoint;
+        endPoint = pEndPoint;
+        var angle = (float)System.Math.Atan2(endPoint.y - startPoint.y, endPoint.x - startPoint.x);
+        var length = (startPoint - endPoint).length + 1;
         // The origin is half the texture height, so the texture is centred across the line's
         // thickness.
-        Tex2DNoOriginScale(pTexture, zstartPoint, null, pColor, Math.RadToDeg(angle), new Vec2(0.5f, pTexture.height / 2), new Vec2(length, pThickness), pDepth);
+        Tex2DNoOriginScale(pTexture, startPoint, null, pColor, Math.RadToDeg(angle), new Vec2(0.5f, pTexture.height / 2), new Vec2(length, pThickness), pDepth);
     }
 
     /// <summary>

@@ -165,7 +165,7 @@ public class LevelViewport : LevelEditorViewport
 		Vec2 maxXMaxY = new Vec2(this._editor.level.info.levelSize.x * this._editor.level.info.gridSize.x, this._editor.level.info.levelSize.y * this._editor.level.info.gridSize.y);
 		// Each grid sprite repeat covers two cells, so the repeat count is half the cell count on
 		// each axis.
-		Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", Vec2.Zero, maxXMaxY, Color.White, 0f, Vec2.Zero, maxXMaxY.x / this._editor.level.info.gridSize.x / 2f, maxXMaxY.y / this._editor.level.info.gridSize.y / 2f, -100000);
+		Draw.Repeating("engine/leveleditor/levelGrid", Vec2.Zero, maxXMaxY, Color.White, 0f, Vec2.Zero, maxXMaxY.x / this._editor.level.info.gridSize.x / 2f, maxXMaxY.y / this._editor.level.info.gridSize.y / 2f, -100000);
 		Draw.Rect(new Vec2(-1f, -1f), new Vec2(this._editor.level.info.gridSize.x * this._editor.level.info.levelSize.x, this._editor.level.info.gridSize.y * this._editor.level.info.levelSize.y), LevelEditor.GridGray, 1, false, 1f);
 		Vec2 snappedMouse = Math.Snap(this.mousePosition, this._editor.tileGridSize.x, this._editor.tileGridSize.y);
 		// Each tile layer gets two depth slots: base depth for normal tiles and +2 for selected
@@ -316,7 +316,7 @@ public class LevelViewport : LevelEditorViewport
 		{
 			if (this._editor._tileWindow._selectedTiles.Count <= 0)
 			{
-				Draw.Tex2D(this._editor.tileset.texture, snappedMouse, new Rectangle?(new Rectangle(this._editor.selectedTileX * this._editor.tileGridSize.x, this._editor.selectedTileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
+				Draw.Tex2D(this._editor.tileset.texture, snappedMouse, new Rectangle(this._editor.selectedTileX * this._editor.tileGridSize.x, this._editor.selectedTileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
 			}
 			else
 			{
@@ -327,7 +327,7 @@ public class LevelViewport : LevelEditorViewport
 					int tileX = this._editor._tileWindow.GetTileX(selectedTile);
 					int tileY = this._editor._tileWindow.GetTileY(selectedTile);
 					Vec2 offset = new Vec2((tileX - firstTileX) * this._editor.tileGridSize.x, (tileY - firstTileY) * this._editor.tileGridSize.y);
-					Draw.Tex2D(this._editor.tileset.texture, snappedMouse + offset, new Rectangle?(new Rectangle(tileX * this._editor.tileGridSize.x, tileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y)), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
+					Draw.Tex2D(this._editor.tileset.texture, snappedMouse + offset, new Rectangle(tileX * this._editor.tileGridSize.x, tileY * this._editor.tileGridSize.y, this._editor.tileGridSize.x, this._editor.tileGridSize.y), Color.White, 0f, Vec2.Zero, Vec2.One, 0, false, false);
 				}
 			}
 		}

@@ -369,7 +369,7 @@ public class Sprite : HasTransform
 			if (animationDefinition.name == name)
 			{
 				Sprite.AnimationDefinition animationDef = animationDefinition;
-				_animation = new System.Nullable<Sprite.AnimationDefinition>(animationDef);
+				_animation = animationDef;
 				_frameInc = 0f;
 				animationFrame = 0;
 				return;
@@ -522,10 +522,10 @@ public class Sprite : HasTransform
 			{
 				// The offset is combined with this sprite's own transform before drawing.
 				pTransformOffset += transform;
-				Draw.Tex2D(_texture, pTransformOffset.position, new System.Nullable<Rectangle>(_spriteBox), pTransformOffset.color * pTransformOffset.alpha, pTransformOffset.angle, pTransformOffset.center, pTransformOffset.scale, pTransformOffset.depth, flipH, flipV);
+				Draw.Tex2D(_texture, pTransformOffset.position, _spriteBox, pTransformOffset.color * pTransformOffset.alpha, pTransformOffset.angle, pTransformOffset.center, pTransformOffset.scale, pTransformOffset.depth, flipH, flipV);
 				return;
 			}
-			Draw.Tex2D(_texture, position, new System.Nullable<Rectangle>(_spriteBox), color * alpha, angle, center, scale, depth, flipH, flipV);
+			Draw.Tex2D(_texture, position, _spriteBox, color * alpha, angle, center, scale, depth, flipH, flipV);
 		}
 	}
 

@@ -10,7 +10,7 @@ namespace DuckGame {
             // Both tileset lists are reset with the "@LOAD" entry and its sprite, which stay last
             // because loaded tilesets are inserted before them.
             tilesetStrings = new System.Collections.Generic.List<string>() { "@LOAD" };
-            tilesetSprites = new System.Collections.Generic.List<Sprite>() { (Sprite)"dungeontileset" };
+            tilesetSprites = new System.Collections.Generic.List<Sprite>() { "dungeontileset" };
             Data tileData = pData.GetProperty<Data>("tiles");
             System.Collections.Generic.List<Sprite> spriteList = new System.Collections.Generic.List<Sprite>();
             // Stream layout: tileset count, tileset names, then layer count and for each layer its
@@ -63,7 +63,7 @@ namespace DuckGame {
 
         public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<PlacedTile>> tiles = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<PlacedTile>>();
         public System.Collections.Generic.List<string> tilesetStrings = new System.Collections.Generic.List<string>() { "@LOAD" };
-        public System.Collections.Generic.List<Sprite> tilesetSprites = new System.Collections.Generic.List<Sprite>() { (Sprite)"dungeontileset" };
+        public System.Collections.Generic.List<Sprite> tilesetSprites = new System.Collections.Generic.List<Sprite>() { "dungeontileset" };
         public System.Collections.Generic.List<string> layers = new System.Collections.Generic.List<string>()
         {
           "Background",

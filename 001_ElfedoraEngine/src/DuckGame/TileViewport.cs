@@ -54,7 +54,7 @@ namespace DuckGame {
 
         private Vec2 _tileSelectBR;
 
-        private Sprite _defaultTileset = (Sprite)"engine/notexture";
+        private Sprite _defaultTileset = "engine/notexture";
 
         public TileViewport( EditorBase pEditor, string pName, Point pPosition, Point pSize ) : base( pEditor, pName, pPosition, pSize ) {
             color = new Color(199, 199, 199);
@@ -176,7 +176,7 @@ namespace DuckGame {
             Vec2 gridStart = new Vec2(-(_editor.tileGridSize.x * 2), -(_editor.tileGridSize.y * 2)) + gridOrigin;
             // The grid covers 128 cells each way, starting two cells before the snapped origin.
             Vec2 gridSize = new Vec2(128 * _editor.tileGridSize.x, 128 * _editor.tileGridSize.y);
-            Draw.Repeating((Sprite)"engine/leveleditor/levelGrid", gridStart, gridSize, Color.White, 0f, Vec2.Zero, (int)(gridSize.x / _editor.tileGridSize.x) / 2, (int)(gridSize.y / _editor.tileGridSize.y) / 2);
+            Draw.Repeating("engine/leveleditor/levelGrid", gridStart, gridSize, Color.White, 0f, Vec2.Zero, (int)(gridSize.x / _editor.tileGridSize.x) / 2, (int)(gridSize.y / _editor.tileGridSize.y) / 2);
             Draw.Sprite(tileset, Vec2.Zero);
             if (_dragSelecting) {
                 Draw.Rect(selectionRectangle.tl, selectionRectangle.br, Color.LightBlue * 0.4f, 5, true, 1f);
