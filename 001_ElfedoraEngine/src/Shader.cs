@@ -105,7 +105,7 @@ public class Shader : PlatformClass<Shader, Platform_Shader>
 
     public static float radians(double val)
     {
-        return (float)Math.DegToRad((float)val);
+        return Math.DegToRad((float)val);
     }
 
     public static float pow(double x, double y)
