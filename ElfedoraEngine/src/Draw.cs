@@ -1197,7 +1197,7 @@ public static class Draw
         // In save mode, "New File..." is added as the last entry and is treated as a file.
         if (pSave) objs.Add("New File...");
 
-        float timb = 5;
+        float scrollBarWidth = 5;
         bool scroll = false;
         // The rows that fit, minus one for the title area. A height of 100 with a character height
         // of 9 gives 100/10-1 = 9 rows.
@@ -1206,7 +1206,7 @@ public static class Draw
         {
             scroll = true;
 
-            var tl = rect.tr + new Vec2(-1 - timb, 11);
+            var tl = rect.tr + new Vec2(-1 - scrollBarWidth, 11);
             var br = rect.br + new Vec2(-1, -1);
             Draw.Rect(tl,
                       br,
@@ -1223,7 +1223,7 @@ public static class Draw
             var scrollPos = tl + new Vec2(0, scrollY * scrollHB);
 
             Draw.Rect(scrollPos,
-                      scrollPos + new Vec2(timb, scrollH),
+                      scrollPos + new Vec2(scrollBarWidth, scrollH),
                       (Color)0x575757u, pDepth + 4);
             if (Mouse.scroll > 0)
                 Draw._fileBrowserScrollOffset++;
@@ -1254,7 +1254,7 @@ public static class Draw
                 {
                     Mouse.mouseUIHoverCount++;
                     Draw.Rect(cur + new Vec2(-1, -1),
-                              cur + new Vec2(pSize.x - (scroll ? (timb + 4) : 2), Style.currentStyle.text.font.characterHeight),
+                              cur + new Vec2(pSize.x - (scroll ? (scrollBarWidth + 4) : 2), Style.currentStyle.text.font.characterHeight),
                               Style.currentStyle.dropdown.selectionColor, pDepth);
                     if (Mouse.left == InputState.Pressed)
                     {

@@ -48,24 +48,24 @@ public class PlacedTile
             // Tiles per row is texture width over cell width. For a 128-wide texture with 16-wide
             // cells that is 8, so tile 19 sits at column 3, row 2. A texture narrower than one
             // cell yields 0.
-            int num = texture.width / grid.x;
-            if (num == 0)
+            int columns = texture.width / grid.x;
+            if (columns == 0)
             {
                 return 0;
             }
-            return tile % num;
+            return tile % columns;
         }
     }
     public int tileY
     {
         get
         {
-            int num = texture.width / grid.x;
-            if (num == 0)
+            int columns = texture.width / grid.x;
+            if (columns == 0)
             {
                 return 0;
             }
-            return tile / num;
+            return tile / columns;
         }
     }
     public Rectangle rect

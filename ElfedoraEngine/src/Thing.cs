@@ -650,7 +650,7 @@ public class Thing : HasTransform
 
 		newPreview = new RenderTex2D(size.x, size.y, false, false);
 
-		Vec2 olPos = position;
+		Vec2 oldPosition = position;
 		// The position is moved temporarily to the canvas center and restored once drawing is
 		// done.
 		position = new Vec2(newPreview.w / 2, newPreview.h / 2);
@@ -666,7 +666,7 @@ public class Thing : HasTransform
 		_previewRenderer.End();
 
 		Graphics.SetRenderTarget(null);
-		position = olPos;
+		position = oldPosition;
 
 
 		// Crop the image now
