@@ -35,7 +35,7 @@ public class ChallengeTimer : Timer
     {
         if (this._active)
         {
-            this._time += 0.0166666675f;
+            this._time += 1f / 60f;
         }
     }
 
