@@ -249,6 +249,6 @@ public class Textbox
 
     public void Render()
     {
-        font.Render(text + (_inFocus && (int)(System.DateTime.Now.Millisecond / 500) == 0 ? "|" : ""), position, Color.Black, depth + 1);
+        font.Render(text + (_inFocus && System.DateTime.Now.Millisecond / 500 == 0 ? "|" : ""), position, Color.Black, depth + 1);
     }
 }

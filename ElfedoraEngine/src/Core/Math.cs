@@ -38,7 +38,7 @@ public static class Math
     /// </summary>
     public static Vec2 Snap(Vec2 v, float gridX, float gridY)
     {
-        return new Vec2((float)System.Math.Floor(v.x / gridX) * gridX, (float)System.Math.Floor(v.y / gridY) * gridY);
+        return new Vec2(Floor(v.x / gridX) * gridX, Floor(v.y / gridY) * gridY);
     }
 
     /// <summary>
